@@ -1,0 +1,10 @@
+using UnityEngine;
+using Firebase.Dynamic_Links;
+
+public class DynamicLinksHandler : MonoBehaviour
+{
+    /// <summary>
+    /// Shared app link, read without needing an instance of this component.
+    /// </summary>
+    public static string GetAppLink = "https://links.example/app";
+}

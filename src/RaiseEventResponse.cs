@@ -1,0 +1,13 @@
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.LoadBalancing;
+
+/// <summary>
+/// Carries only the base fields.
+/// </summary>
+public class RaiseEventResponse : PhotonOperationResponseArgs
+{
+    public RaiseEventResponse(OperationResponse operationResponse, ServerConnection server)
+        : base(operationResponse, server)
+    {
+    }
+}
