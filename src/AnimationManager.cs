@@ -453,7 +453,7 @@ public class AnimationManager : Singleton<AnimationManager> {
     private IEnumerator DelayWordukenInstantiationCoroutine(WordukenInfo[] wordukens, int turnNumber)
     {
         yield return wordukensInstantiationDelayCoroutine;
-        wordukensManager.InstantiateWordukens(wordukens, turnNumber, playAnimation: true);
+        wordukensManager.InstantiateWordukens(wordukens, turnNumber, inReplay: true);
     }
     //====================================================================================================================
     public void DelayStopGame()

@@ -345,7 +345,8 @@ public class DialogUIScript : MonoBehaviour
                 CreateButton(ButtonPrefab, "CLEAR", acceptIcon, () =>
                 {
                     uiManager.BackToPreviousPanel();
-                    SelectionManager.Instance.DeselectLastTile(hasToConsumeWorduken: true);
+                    Singleton<WordukensManager>.Instance.ResetWordukenInUse();
+                    SelectionManager.Instance.DeselectLastTile(true);
                 });
                 CreateButton(ButtonPrefab, "KEEP", cancelIcon, uiManager.BackToPreviousPanel);
                 break;
@@ -354,7 +355,8 @@ public class DialogUIScript : MonoBehaviour
                 CreateButton(ButtonPrefab, "CLEAR", acceptIcon, () =>
                 {
                     uiManager.BackToPreviousPanel();
-                    selectionManager.ClearSelection(hasToConsumeWorduken: true);
+                    Singleton<WordukensManager>.Instance.ResetWordukenInUse();
+                    selectionManager.ClearSelection(true);
                 });
                 CreateButton(ButtonPrefab, "KEEP", cancelIcon, uiManager.BackToPreviousPanel);
                 break;
@@ -365,7 +367,8 @@ public class DialogUIScript : MonoBehaviour
                 CreateButton(ButtonPrefab, "JUMP", acceptIcon, () =>
                 {
                     uiManager.BackToPreviousPanel();
-                    selectionManager.JumpToTile(tileScript, hasToConsumeWorduken: true);
+                    Singleton<WordukensManager>.Instance.ResetWordukenInUse();
+                    selectionManager.JumpToTile(tileScript, true);
                 });
                 CreateButton(ButtonPrefab, "KEEP", cancelIcon, uiManager.BackToPreviousPanel);
                 break;

@@ -167,7 +167,7 @@ public class GameManager : Singleton<GameManager>
 			Language = language,
 			State = GameStates.Playing
 		};
-		GridState grid = gridManager.InitGridState(language);
+		TileInfo[] grid = gridManager.InitGridState(language);
 		gameInfo.AddNewRound(0, utcNow, grid);
 		StartGame(gameInfo);
 	}
@@ -228,7 +228,7 @@ public class GameManager : Singleton<GameManager>
 			UpdateRoundNumberText(gameInfo.RoundNumber);
 			gridManager.SetGridState(gameInfo.CurrentRound.GridSnapshot, gameInfo.Language);
 			animationManager.AnimateTilesGeneration(gameInfo.CurrentRound.GridSnapshot, -1, false);
-			wordukensManager.InstantiateWordukens(CurrentGame.LocalPlayerWordukens, TurnNumber, initialTurn: true);
+			wordukensManager.InstantiateWordukens(CurrentGame.LocalPlayerWordukens, TurnNumber, inReplay: true);
 			animationManager.ReplayMove(gameInfo, gameInfo.CurrentRound.PlayerMove);
 			return;
 		}
@@ -244,7 +244,7 @@ public class GameManager : Singleton<GameManager>
 				UpdateRoundNumberText(round.RoundNumber);
 				gridManager.SetGridState(round.GridSnapshot, gameInfo.Language);
 				animationManager.AnimateTilesGeneration(round.GridSnapshot, -1, false);
-				wordukensManager.InstantiateWordukens(gameInfo.Opponent.Wordukens, opponentMove.TurnNumber, initialTurn: true);
+				wordukensManager.InstantiateWordukens(gameInfo.Opponent.Wordukens, opponentMove.TurnNumber, inReplay: true);
 				animationManager.ReplayMove(gameInfo, opponentMove);
 				return;
 			}
@@ -252,7 +252,7 @@ public class GameManager : Singleton<GameManager>
 		UpdateRoundNumberText(gameInfo.RoundNumber);
 		gridManager.SetGridState(gameInfo.CurrentRound.GridSnapshot, gameInfo.Language);
 		animationManager.AnimateTilesGeneration(gameInfo.CurrentRound.GridSnapshot, gameInfo.RoundNumber, true);
-		wordukensManager.InstantiateWordukens(CurrentGame.LocalPlayerWordukens, TurnNumber, initialTurn: false);
+		wordukensManager.InstantiateWordukens(CurrentGame.LocalPlayerWordukens, TurnNumber, inReplay: false);
 	}
 
 	public void UpdateRoundNumberText(int roundNumber)
@@ -430,11 +430,11 @@ public class GameManager : Singleton<GameManager>
 		CurrentScreenState = GameScreenStates.Quitting;
 		if (photonManager.PhotonClient.State == ClientState.Joined)
 		{
-			photonManager.LeaveGame(showMainMenu: true);
+			photonManager.LeaveGame(willBeBack: true);
 		}
 		else
 		{
-			UIManager.Instance.OpenMainMenuPanel(showPracticeComingSoon: false);
+			UIManager.Instance.OpenMainMenuPanel(dismissDialog: false);
 		}
 	}
 
@@ -443,7 +443,7 @@ public class GameManager : Singleton<GameManager>
 		if (string.IsNullOrEmpty(GamesListManager.CurrentGameId))
 		{
 			Debug.LogErrorFormat("Trying to stop null gameInfo, CurrentScreenState={0}", CurrentScreenState.Stringify());
-			UIManager.Instance.OpenMainMenuPanel(showPracticeComingSoon: false);
+			UIManager.Instance.OpenMainMenuPanel(dismissDialog: false);
 		}
 		else
 		{
@@ -460,7 +460,7 @@ public class GameManager : Singleton<GameManager>
 		ResetValues();
 		if (photonManager.PhotonClient.State == ClientState.Joined)
 		{
-			photonManager.LeaveGame(showMainMenu: false);
+			photonManager.LeaveGame(willBeBack: false);
 		}
 	}
 

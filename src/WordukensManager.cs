@@ -254,7 +254,7 @@ public class WordukensManager : Singleton<WordukensManager>
 
         if (!bestWord.IsNullOrEmpty())
         {
-            AnimationManager.Instance.AnimateTilesSelection(bestWord);
+            AnimationManager.Instance.AnimateTilesSelection(bestWord, true);
         }
         else
         {

@@ -1,0 +1,232 @@
+// The host's typed commands: click, type, toggle, tap, swipe, back, wait, show, quit.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class HostCommands
+{
+    private readonly TextWriter output;
+    private readonly Queue<Action> perFrame = new Queue<Action>();
+    private float waitUntil;
+
+    public HostCommands(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    public bool QuitRequested { get; private set; }
+
+    /// <summary>True while a wait or a touch sequence is still running.</summary>
+    public bool Busy
+    {
+        get { return this.perFrame.Count > 0 || Time.time < this.waitUntil; }
+    }
+
+    public void BeforeFrame()
+    {
+        Input.SetTouches(new Touch[0]);
+        if (this.perFrame.Count > 0)
+        {
+            this.perFrame.Dequeue()();
+        }
+    }
+
+    public void Execute(string line)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+        {
+            return;
+        }
+        try
+        {
+            switch (words[0])
+            {
+                case "click":
+                    if (!EventSystem.Click(Find(Rest(line, 1))))
+                    {
+                        this.output.WriteLine("click: {0} took no click", Rest(line, 1));
+                    }
+                    break;
+                case "type":
+                    InputField field = Find(words[1]).GetComponent<InputField>();
+                    field.text = words.Length > 2 ? words[2] : string.Empty;
+                    field.onEndEdit.Invoke(field.text);
+                    break;
+                case "toggle":
+                    Toggle toggle = Find(Rest(line, 1)).GetComponent<Toggle>();
+                    toggle.isOn = !toggle.isOn;
+                    break;
+                case "tap":
+                    Vector2 at = GameScene.TileCenter(int.Parse(words[1]));
+                    this.perFrame.Enqueue(() => Touch(TouchPhase.Began, at, Vector2.zero));
+                    this.perFrame.Enqueue(() => Touch(TouchPhase.Ended, at, Vector2.zero));
+                    break;
+                case "swipe":
+                    Swipe(Rest(line, 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray());
+                    break;
+                case "back":
+                    Input.PressKey(KeyCode.Escape);
+                    break;
+                case "wait":
+                    this.waitUntil = Time.time + float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
+                    break;
+                case "show":
+                    Show();
+                    break;
+                case "quit":
+                    this.QuitRequested = true;
+                    break;
+                default:
+                    this.output.WriteLine("unknown command: {0}", words[0]);
+                    break;
+            }
+        }
+        catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException)
+        {
+            this.output.WriteLine("{0}: {1}", words[0], e.Message);
+        }
+        this.output.Flush();
+    }
+
+    private static string Rest(string line, int skip)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, skip + 1, StringSplitOptions.RemoveEmptyEntries);
+        return words.Length > skip ? words[skip] : string.Empty;
+    }
+
+    private void Swipe(int[] tiles)
+    {
+        Vector2 start = GameScene.TileCenter(tiles[0]);
+        this.perFrame.Enqueue(() => Touch(TouchPhase.Began, start, Vector2.zero));
+        Vector2 previous = start;
+        foreach (int tile in tiles)
+        {
+            Vector2 from = previous, to = GameScene.TileCenter(tile) + new Vector2(1f, 1f);
+            this.perFrame.Enqueue(() => Touch(TouchPhase.Moved, to, to - from));
+            previous = to;
+        }
+        Vector2 end = previous;
+        this.perFrame.Enqueue(() => Touch(TouchPhase.Ended, end, Vector2.zero));
+    }
+
+    private static void Touch(TouchPhase phase, Vector2 position, Vector2 delta)
+    {
+        var touch = new Touch();
+        touch.fingerId = 0;
+        touch.phase = phase;
+        touch.position = position;
+        touch.deltaPosition = delta;
+        touch.tapCount = 1;
+        Input.SetTouches(new[] { touch });
+    }
+
+    /// <summary>
+    /// An active object by name or by path (a/b/c), those under the open panel first; else the
+    /// clickable object whose label reads so.
+    /// </summary>
+    public static GameObject Find(string nameOrPath)
+    {
+        Transform[] all = Resources.FindObjectsOfTypeAll<Transform>()
+            .Where(t => t.gameObject.activeInHierarchy && Matches(t, nameOrPath)).ToArray();
+        PanelScript panel = UIManager.topPanel;
+        Transform found = all.FirstOrDefault(t => panel != null && Under(t, panel.transform)) ?? all.FirstOrDefault();
+        if (found == null)
+        {
+            Text label = Resources.FindObjectsOfTypeAll<Text>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text == nameOrPath);
+            for (Transform t = label == null ? null : label.transform; t != null && found == null; t = t.parent)
+            {
+                found = t.GetComponent<IPointerClickHandler>() != null ? t : null;
+            }
+        }
+        if (found == null)
+        {
+            throw new ArgumentException("no active object named " + nameOrPath);
+        }
+        return found.gameObject;
+    }
+
+    private static bool Under(Transform t, Transform root)
+    {
+        for (; t != null; t = t.parent)
+        {
+            if (t == root)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private static bool Matches(Transform t, string nameOrPath)
+    {
+        string[] parts = nameOrPath.Split('/');
+        for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+        {
+            if (t == null || t.name != parts[i])
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    /// <summary>Prints the open panel and the texts, fields and toggles that are active under it.</summary>
+    public void Show()
+    {
+        PanelScript panel = UIManager.topPanel;
+        if (panel == null)
+        {
+            this.output.WriteLine("panel: (none)");
+            return;
+        }
+        this.output.WriteLine("panel: {0}{1}", panel.name, panel.isOverlay && panel.Previous != null ? " (over " + panel.Previous.name + ")" : string.Empty);
+        ShowUnder(panel.transform, panel.transform);
+    }
+
+    private void ShowUnder(Transform root, Transform t)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        Text text = t.GetComponent<Text>();
+        if (text != null && text.enabled && !string.IsNullOrEmpty(text.text) && t.GetComponentInParent<InputField>() == null)
+        {
+            this.output.WriteLine("  {0}: {1}", PathOf(root, t), text.text.Replace("\n", " / "));
+        }
+        InputField field = t.GetComponent<InputField>();
+        if (field != null)
+        {
+            this.output.WriteLine("  {0} [field]: {1}", PathOf(root, t), field.text);
+        }
+        Toggle toggle = t.GetComponent<Toggle>();
+        if (toggle != null)
+        {
+            this.output.WriteLine("  {0} [toggle]: {1}", PathOf(root, t), toggle.isOn ? "on" : "off");
+        }
+        Button button = t.GetComponent<Button>();
+        if (button != null)
+        {
+            this.output.WriteLine("  {0} [button]{1}", PathOf(root, t), button.interactable ? string.Empty : " (inactive)");
+        }
+        for (int i = 0; i < t.childCount; i++)
+        {
+            ShowUnder(root, t.GetChild(i));
+        }
+    }
+
+    private static string PathOf(Transform root, Transform t)
+    {
+        string path = t.name;
+        for (Transform p = t.parent; p != null && p != root; p = p.parent)
+        {
+            path = p.name + "/" + path;
+        }
+        return path;
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Where the splash screen leads.
+/// </summary>
+public enum SplashScreenDestination
+{
+    Tutorial = 0,
+    Auth = 1,
+    Menu = 2
+}
