@@ -69,6 +69,12 @@ public class HostCommands
                 case "swipe":
                     Swipe(Rest(line, 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray());
                     break;
+                case "hold":
+                    Hold(Find(words[1]), words.Length > 2 ? float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture) : 1f);
+                    break;
+                case "drag":
+                    Drag(Find(words[1]), Rest(line, 2).Split(' ').Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+                    break;
                 case "back":
                     Input.PressKey(KeyCode.Escape);
                     break;
@@ -99,6 +105,30 @@ public class HostCommands
         return words.Length > skip ? words[skip] : string.Empty;
     }
 
+    /// <summary>Presses the object, keeps it pressed for the given seconds, then releases it.</summary>
+    private void Hold(GameObject target, float seconds)
+    {
+        EventSystem.PointerDown(target);
+        int frames = Math.Max(1, (int)Math.Ceiling(seconds / Program.FrameTime));
+        for (int i = 1; i < frames; i++)
+        {
+            this.perFrame.Enqueue(() => { });
+        }
+        this.perFrame.Enqueue(() => EventSystem.PointerUp());
+    }
+
+    /// <summary>Presses the object, drags it by (dx, dy) in ten steps, then releases it.</summary>
+    private void Drag(GameObject target, float[] by)
+    {
+        EventSystem.PointerDown(target);
+        var step = new Vector2(by[0] / 10f, by[1] / 10f);
+        for (int i = 0; i < 10; i++)
+        {
+            this.perFrame.Enqueue(() => EventSystem.Drag(step));
+        }
+        this.perFrame.Enqueue(() => EventSystem.PointerUp());
+    }
+
     private void Swipe(int[] tiles)
     {
         Vector2 start = GameScene.TileCenter(tiles[0]);
@@ -127,7 +157,7 @@ public class HostCommands
 
     /// <summary>
     /// An active object by name or by path (a/b/c), those under the open panel first; else the
-    /// clickable object whose label reads so.
+    /// clickable object whose label (its first line) reads so.
     /// </summary>
     public static GameObject Find(string nameOrPath)
     {
@@ -137,7 +167,7 @@ public class HostCommands
         Transform found = all.FirstOrDefault(t => panel != null && Under(t, panel.transform)) ?? all.FirstOrDefault();
         if (found == null)
         {
-            Text label = Resources.FindObjectsOfTypeAll<Text>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text == nameOrPath);
+            Text label = Resources.FindObjectsOfTypeAll<Text>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text != null && t.text.Split('\n')[0] == nameOrPath);
             for (Transform t = label == null ? null : label.transform; t != null && found == null; t = t.parent)
             {
                 found = t.GetComponent<IPointerClickHandler>() != null ? t : null;
@@ -181,11 +211,22 @@ public class HostCommands
         PanelScript panel = UIManager.topPanel;
         if (panel == null)
         {
-            this.output.WriteLine("panel: (none)");
+            GameObject monitor = GameObject.Find("MonitorUI");
+            this.output.WriteLine("panel: {0}", monitor != null ? monitor.name : "(none)");
+            if (monitor != null)
+            {
+                ShowUnder(monitor.transform, monitor.transform);
+            }
             return;
         }
         this.output.WriteLine("panel: {0}{1}", panel.name, panel.isOverlay && panel.Previous != null ? " (over " + panel.Previous.name + ")" : string.Empty);
         ShowUnder(panel.transform, panel.transform);
+        NotificationManager notification = NotificationManager.Instance;
+        Animator banner = notification == null ? null : notification.GetComponent<Animator>();
+        if (banner != null && banner.GetBool(Animator.StringToHash("Deploy")))
+        {
+            ShowUnder(notification.transform.parent, notification.transform);
+        }
     }
 
     private void ShowUnder(Transform root, Transform t)
@@ -208,6 +249,11 @@ public class HostCommands
         if (toggle != null)
         {
             this.output.WriteLine("  {0} [toggle]: {1}", PathOf(root, t), toggle.isOn ? "on" : "off");
+        }
+        Image image = t.GetComponent<Image>();
+        if (image != null && image.sprite != null && image.sprite.texture != null)
+        {
+            this.output.WriteLine("  {0} [image]: {1}x{2}", PathOf(root, t), image.sprite.texture.width, image.sprite.texture.height);
         }
         Button button = t.GetComponent<Button>();
         if (button != null)

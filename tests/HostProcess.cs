@@ -2,18 +2,23 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 
 public sealed class HostProcess
 {
     public string DataPath { get; private set; }
+
+    /// <summary>More host options (such as --monitor), after --data and --seed.</summary>
+    public string[] Options { get; set; } = new string[0];
 
     public HostProcess(string dataPath = null)
     {
         DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "host-test-" + Guid.NewGuid().ToString("N"));
     }
 
-    /// <summary>Runs the commands (one a line) to their end and returns what the host printed.</summary>
-    public string Run(string server, params string[] commands)
+    /// <summary>Starts the host with its input left open, for a test that types as the game goes (Run types all at once).</summary>
+    public Process Start(string server)
     {
         var info = new ProcessStartInfo("dotnet")
         {
@@ -23,7 +28,7 @@ public sealed class HostProcess
             UseShellExecute = false,
         };
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-        foreach (string arg in new[] { "--data", DataPath, "--seed", "7" })
+        foreach (string arg in new[] { "--data", DataPath, "--seed", "7" }.Concat(Options))
         {
             info.ArgumentList.Add(arg);
         }
@@ -32,9 +37,16 @@ public sealed class HostProcess
             info.ArgumentList.Add("--server");
             info.ArgumentList.Add(server);
         }
-        using (Process process = Process.Start(info))
+        Process process = Process.Start(info);
+        this.errors = process.StandardError.ReadToEndAsync();
+        return process;
+    }
+
+    /// <summary>Runs the commands (one a line) to their end and returns what the host printed.</summary>
+    public string Run(string server, params string[] commands)
+    {
+        using (Process process = Start(server))
         {
-            var errors = process.StandardError.ReadToEndAsync();
             process.StandardInput.Write(string.Join("\n", commands) + "\n");
             process.StandardInput.Close();
             string output = process.StandardOutput.ReadToEnd();
@@ -42,10 +54,15 @@ public sealed class HostProcess
             {
                 process.Kill();
             }
-            Errors = errors.Result;
             return output;
         }
     }
 
-    public string Errors { get; private set; }
+    private Task<string> errors;
+
+    /// <summary>What the host wrote to standard error (the game's log), once it has ended.</summary>
+    public string Errors
+    {
+        get { return this.errors == null ? null : this.errors.Result; }
+    }
 }

@@ -72,6 +72,12 @@ namespace UnityEngine
             this.Changed(HashToName(id));
         }
 
+        public bool GetBool(int id)
+        {
+            object value;
+            return this.parameters.TryGetValue(id, out value) && value is bool && (bool)value;
+        }
+
         public void SetBool(int id, bool value)
         {
             this.Set(id, value, value ? "true" : "false");
@@ -114,6 +120,8 @@ namespace UnityEngine
             {
                 return;
             }
+            // The new state interrupts the clip that was playing: its events will not come.
+            pending.RemoveAll(p => p.animator == this);
             foreach (EventSpec spec in specs)
             {
                 pending.Add(new PendingEvent { animator = this, spec = spec, due = Time.time + spec.time, frame = Time.frameCount });
