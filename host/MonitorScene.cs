@@ -2,6 +2,7 @@
 // code as Unity's scene file would hold it. The account's fields come from the host's options.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static SceneKit;
 
@@ -11,18 +12,28 @@ public static class MonitorScene
     {
         GameObject prefabs = Node("Prefabs", (Transform)null);
         prefabs.SetActive(false);
-        GameObject lobby = Node("LobbyItemPrefab", prefabs, typeof(Button), typeof(LobbyItem));
+        GameObject lobby = Node("LobbyItem", prefabs, typeof(Image), typeof(Button), typeof(LobbyItem));
         Node("LobbyText", lobby, typeof(Text));
-        GameObject room = Node("RoomItemPrefab", prefabs, typeof(RoomItem));
+        LobbyItem lobbyItem = lobby.GetComponent<LobbyItem>();
+        Button lobbyButton = lobby.GetComponent<Button>();
+        Set(lobbyItem, "lobbyButton", lobbyButton);
+        lobbyButton.onClick.AddListener(lobbyItem.JoinLobby);
+        GameObject room = Node("RoomItem", prefabs, typeof(RoomItem));
         Node("RoomText", room, typeof(Text));
 
         GameObject root = Node("Monitor", (Transform)null);
         root.SetActive(false);
+        Node("EventSystem", root, typeof(EventSystem));
         Node("PoolManager", root, typeof(PoolManager));
         GameObject ui = Node("MonitorUI", root, typeof(Canvas), typeof(MonitorUI));
         Node("AppStatsText", ui, typeof(Text));
-        Set(Node("LobbiesListView", ui, typeof(LobbiesListView)).GetComponent<LobbiesListView>(), "itemPrefab", lobby);
-        Set(Node("RoomsListView", ui, typeof(RoomsListView)).GetComponent<RoomsListView>(), "itemPrefab", room);
+        GameObject lobbies = Node("LobbiesListView", ui, typeof(LobbiesListView));
+        Set(lobbies.GetComponent<LobbiesListView>(), "itemPrefab", lobby);
+        Node("Content", lobbies);
+        GameObject rooms = Node("RoomsListView", ui, typeof(RoomsListView));
+        Set(rooms.GetComponent<RoomsListView>(), "itemPrefab", room);
+        Node("Content", rooms);
+        rooms.SetActive(false);
         GameObject action = Node("ActionButton", ui, typeof(Image), typeof(Button));
         Node("ButtonText", action, typeof(Text));
         MonitorClient client = Node("MonitorClient", root, typeof(MonitorClient)).GetComponent<MonitorClient>();

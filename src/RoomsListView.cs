@@ -7,12 +7,18 @@ public class RoomsListView : ListView
 
     public void UpdateRoomsList(Dictionary<string,PhotonRoomInfo > roomsList)
     {
-        // Rooms are only added, never removed, when they vanish from the list.
         if (LobbyRoomsList.IsNull())
             LobbyRoomsList = new Dictionary<string, RoomObservableInfo>(roomsList.Count);
 
         foreach (string roomName in roomsList.Keys)
         {
+            RoomObservableInfo removed;
+            if (roomsList[roomName].RemovedFromList)
+            {
+                if (LobbyRoomsList.Remove(roomName, out removed))
+                    RemoveItem(removed);
+                continue;
+            }
             if (LobbyRoomsList.ContainsKey(roomName))
             {
                 LobbyRoomsList[roomName].Update(roomsList[roomName]);
@@ -22,5 +28,12 @@ public class RoomsListView : ListView
             LobbyRoomsList.Add(roomName,roomObservableInfo);
             AddItem(roomObservableInfo);
         }
+    }
+
+    protected override void OnDisable()
+    {
+        // Leaving the lobby drops its rooms: the next lobby's GameList lists them afresh.
+        ItemsCollection = null;
+        LobbyRoomsList = null;
     }
 }
