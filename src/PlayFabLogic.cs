@@ -191,7 +191,11 @@ public class PlayFabLogic : Singleton<PlayFabLogic>
             isLoggingIn = false;
             if (error.Error == PlayFabErrorCode.ServiceUnavailable || error.Error == PlayFabErrorCode.ConnectionError)
             {
-                InternetWatchdog.CheckNow();
+                // The start has a check running already; a second would hold the splash longer.
+                if (!InternetWatchdog.IsChecking)
+                {
+                    InternetWatchdog.CheckNow();
+                }
                 return;
             }
             Debug.LogWarningFormat("Remembered login refused: {0} {1}", error.Error.Stringify(), error.ErrorMessage);

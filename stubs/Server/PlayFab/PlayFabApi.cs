@@ -1,6 +1,6 @@
 // Stand-in for PlayFab's Client API of the game's title (the back end that the game reaches at
 // https://TITLE.playfabapi.com/Client/METHOD): POST /Client/{Method} with the session ticket in the
-// X-Authorization header and the request model's JSON as body; it answers
+// X-Authorization header (or the older X-Authentication) and the request model's JSON as body; it answers
 // {"code":200,"status":"OK","data":{...}} or PlayFab's error answer. One handler per method, all of
 // them working on the PlayFabStore of the data folder under one lock.
 using System;
@@ -155,7 +155,8 @@ public class PlayFabApi
         Dictionary<string, object> answer;
         lock (this.Store)
         {
-            answer = this.Run(method, body, context.Request.Headers["X-Authorization"]);
+            string ticket = context.Request.Headers["X-Authorization"];
+            answer = this.Run(method, body, string.IsNullOrEmpty(ticket) ? context.Request.Headers["X-Authentication"] : ticket);
         }
         context.Response.StatusCode = (int)answer["code"];
         context.Response.ContentType = "application/json";
@@ -344,7 +345,7 @@ public class PlayFabApi
         {
             if (!c.Bool("ForceLink", false))
             {
-                throw PlayFabException.BadRequest("LinkedAccountAlreadyClaimed", "This device is already linked to another account");
+                throw PlayFabException.BadRequest("LinkedDeviceAlreadyClaimed", "This device is already linked to another account");
             }
             other.AndroidDeviceId = null;
         }
