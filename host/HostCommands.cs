@@ -161,14 +161,11 @@ public class HostCommands
     /// </summary>
     public static GameObject Find(string nameOrPath)
     {
-        Transform[] all = Resources.FindObjectsOfTypeAll<Transform>()
-            .Where(t => t.gameObject.activeInHierarchy && Matches(t, nameOrPath)).ToArray();
-        PanelScript panel = UIManager.topPanel;
-        Transform found = all.FirstOrDefault(t => panel != null && Under(t, panel.transform)) ?? all.FirstOrDefault();
+        Transform found = First(Resources.FindObjectsOfTypeAll<Transform>().Where(t => Matches(t, nameOrPath)));
         if (found == null)
         {
-            Text label = Resources.FindObjectsOfTypeAll<Text>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.text != null && t.text.Split('\n')[0] == nameOrPath);
-            for (Transform t = label == null ? null : label.transform; t != null && found == null; t = t.parent)
+            Transform label = First(Resources.FindObjectsOfTypeAll<Text>().Where(t => t.text != null && t.text.Split('\n')[0] == nameOrPath).Select(t => t.transform));
+            for (Transform t = label; t != null && found == null; t = t.parent)
             {
                 found = t.GetComponent<IPointerClickHandler>() != null ? t : null;
             }
@@ -178,6 +175,14 @@ public class HostCommands
             throw new ArgumentException("no active object named " + nameOrPath);
         }
         return found.gameObject;
+    }
+
+    /// <summary>The first active one under the open panel, else the first active one.</summary>
+    private static Transform First(IEnumerable<Transform> candidates)
+    {
+        Transform[] active = candidates.Where(t => t.gameObject.activeInHierarchy).ToArray();
+        PanelScript panel = UIManager.topPanel;
+        return active.FirstOrDefault(t => panel != null && Under(t, panel.transform)) ?? active.FirstOrDefault();
     }
 
     private static bool Under(Transform t, Transform root)
