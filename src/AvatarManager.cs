@@ -46,7 +46,7 @@ public class AvatarManager : MonoBehaviour {
         object response;
         //Check error message in response
         if (uploadResult.TryGetValue("error", out response)) {
-            string errorMessage = response as string;
+            string errorMessage = response is IDictionary<string, object> ? ((IDictionary<string, object>)response)["message"] as string : response as string;
             if (!string.IsNullOrEmpty(errorMessage)) {
                 Debug.LogErrorFormat("Error while uploading avatar with error message {0}", errorMessage);
                 return;

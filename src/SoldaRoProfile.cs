@@ -114,7 +114,7 @@ public class SoldaRoProfile : ObservableInfo
 
 		set
 		{
-			if (playerAvatar == value)
+			if (PlayerAvatar == value)
 			{
 				return;
 			}
