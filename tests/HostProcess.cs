@@ -5,6 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
+// Host processes run in real time: one test at a time keeps their timing that of a user's device.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 public sealed class HostProcess
 {
     public string DataPath { get; private set; }
