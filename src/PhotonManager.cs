@@ -280,7 +280,7 @@ public class PhotonManager : Singleton<PhotonManager>
                 }
                 break;
             case ClientState.Disconnected:
-                if(PhotonClient.DisconnectedCause != DisconnectCause.None && PlayFabLogic.IsLoggedIn && !OfflineMode)
+                if(PhotonClient.DisconnectedCause != DisconnectCause.None && PlayFabLogic.IsLoggedIn && InternetWatchdog.IsConnectedToInternet)
                 {
                     if (!IsConnectedOrConnecting)
                     {

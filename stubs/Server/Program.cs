@@ -60,7 +60,7 @@ public static class Server
 
         WebApplication app = builder.Build();
         app.UseWebSockets();
-        PhotonServer.Map(app, dataDir);
+        GameServer.Map(app, PhotonServer.Map(app, dataDir), playFab, dataDir);
         app.MapMethods("/", new[] { "GET", "HEAD" }, () => "Stand-in server");
         playFab.Map(app);
         new CloudinaryApi(dataDir).Map(app);

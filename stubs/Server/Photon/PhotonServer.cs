@@ -150,6 +150,9 @@ public class PhotonApp
     /// Null answers each uri with ResultCode 0 and empty Data. Called under the Photon lock.</summary>
     public Func<string, string, object, PhotonWebRpcResult> WebRpcHandler;
 
+    /// <summary>The game server's view of the events raised in rooms (room, sender, code, data). Called under the Photon lock.</summary>
+    public Action<PhotonRoom, PhotonActor, byte, object> EventRaised;
+
     public async Task Accept(HttpContext context)
     {
         string phase = context.Request.Query["server"];
@@ -831,6 +834,10 @@ public class PhotonApp
             room.Cache.RemoveAll(e => (code == 0 || e.Code == code) && (targets == null || targets.Contains(e.ActorNr)) && (data == null || Contains(e.Data, data)));
             this.dirty = true;
             return;
+        }
+        if (this.EventRaised != null)
+        {
+            this.EventRaised(room, session.Actor, code, data);
         }
         if (cache == CacheAdd || cache == CacheAddGlobal)
         {
