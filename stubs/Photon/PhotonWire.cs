@@ -1,7 +1,6 @@
 // Stand-in for the Photon client SDK's serialization (ExitGames.Client.Photon): the values of
 // operations and events travel as JSON between the client stand-in and the stand-in server, each
-// value tagged with its .NET type so that it arrives as the same type. The stand-in server
-// (stubs/Server/Photon/PhotonWire.cs) reads and writes the same form.
+// value tagged with its .NET type so that it arrives as the same type.
 //
 // A value is null or [tag, payload]. Tags: z bool, b byte, h short, i int, l long, f float,
 // d double, s string, o any value (the payload is itself [tag, payload]), H Hashtable
@@ -9,6 +8,7 @@
 // payloads; "[b" is base64), "{" + K + V a Dictionary<K, V> (payload: [[key, value], ...]).
 // A message is {"op", "params"} (request), {"op", "returnCode", "debugMessage", "params"}
 // (response) or {"code", "params"} (event); params maps the byte code to a tagged value.
+// The stand-in server (stubs/Server) reads and writes through this same class.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace ExitGames.Client.Photon
 {
-    internal static class PhotonWire
+    public static class PhotonWire
     {
         public static string Tag(Type type)
         {
@@ -227,6 +227,30 @@ namespace ExitGames.Client.Photon
             message["op"] = operationCode;
             message["params"] = WriteParameters(parameters);
             return message.ToString(Formatting.None);
+        }
+
+        /// <summary>A message for the client: an operation response (code is the operation) or an event.</summary>
+        public static string WriteMessage(bool isEvent, byte code, short returnCode, string debugMessage, Dictionary<byte, object> parameters)
+        {
+            JObject message = new JObject();
+            if (isEvent)
+            {
+                message["code"] = code;
+            }
+            else
+            {
+                message["op"] = code;
+                message["returnCode"] = returnCode;
+                message["debugMessage"] = debugMessage;
+            }
+            message["params"] = WriteParameters(parameters);
+            return message.ToString(Formatting.None);
+        }
+
+        /// <summary>Whether two values are the same, type included.</summary>
+        public static bool Same(object a, object b)
+        {
+            return JToken.DeepEquals(Write(a), Write(b));
         }
 
         /// <summary>Reads a message from the server: an EventData or an OperationResponse.</summary>
