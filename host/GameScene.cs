@@ -159,14 +159,50 @@ public static class GameScene
         Node("Coins", menu, typeof(CoinsCounterScript));
         Label("Count", menu.transform.Find("Coins").gameObject, "0");
 
-        GameObject list = Node("GamesList", menu, typeof(ScrollRect), typeof(ListUpdateScript));
+        GameObject list = Node("GamesList", menu, typeof(Image), typeof(ScrollRect), typeof(ListUpdateScript));
         GameObject loader = Node("Loader", list, typeof(Animator), typeof(LoaderScript));
         Set(list.GetComponent<ListUpdateScript>(), "loader", loader.GetComponent<LoaderScript>());
+        list.GetComponent<ScrollRect>().content = (RectTransform)Node("Content", list).transform;
         Node("GameInvitationsContainer", list);
         Node("PlayerTurnGamesContainer", list);
         Node("OpponentTurnGamesContainer", list);
         Node("EndedGamesContainer", list);
         Label("NoGamesYet", list, "NO GAMES YET");
+        BuildGameButtons();
+    }
+
+    /// <summary>
+    /// The games list's prefabs, named after GamesListManager's fields: a game button (a tap opens
+    /// it, a long press asks to resign or to delete it) with its opponent, language and texts.
+    /// </summary>
+    private static void BuildGameButtons()
+    {
+        GameScript ongoing = GameButton("OnGoingGamePrefab", typeof(GameScript), "CurrentRound", "TimeSinceMove").GetComponent<GameScript>();
+        Node("PendingEventsWarning", ongoing.gameObject, typeof(Image));
+        ongoing.OnClick.AddListener(ongoing.OpenGame);
+        ongoing.OnLongPress.AddListener(ongoing.ResignGameDialog);
+
+        EndedGameScript ended = GameButton("GameEndedPrefab", typeof(EndedGameScript), "ResultText", "ScoreText").GetComponent<EndedGameScript>();
+        ended.OnClick.AddListener(ended.OpenGame);
+        ended.OnLongPress.AddListener(ended.DeleteGameDialog);
+
+        InvitationScript invitation = GameButton("GameInvitationPrefab", typeof(InvitationScript), "InvitationTime").GetComponent<InvitationScript>();
+        invitation.OnClick.AddListener(invitation.OpenInvitationDialog);
+    }
+
+    private static GameObject GameButton(string name, Type script, params string[] texts)
+    {
+        GameObject button = Node(name, prefabs, typeof(Image), typeof(Animator), script);
+        Node("DominationBar", button, typeof(Image));
+        Node("LanguageFlag", button, typeof(Image));
+        foreach (string text in texts)
+        {
+            Label(text, button);
+        }
+        GameObject opponent = Node("OpponentScript", button, typeof(PlayerScript));
+        Label("PlayerName", opponent);
+        Node("PlayerAvatar", opponent, typeof(Image));
+        return button;
     }
 
     private static void BuildTutorial(GameObject ui)
@@ -227,31 +263,39 @@ public static class GameScene
             Set(counter, "wordukensSelectionScreen", true);
         }
         Node("TempWordukensRack", selector);
-        Node("InternetDialog", selector, typeof(Button), typeof(InternetDialog));
-        Click("StartGameButton", selector, "PLAY");
+        Button clear = Click("ClearButton", selector, "CLEAR", () => WordukensManager.Instance.ClearWordukensRack());
+        clear.gameObject.AddComponent<ButtonStateHandler>();
+        Set(Manager<WordukensManager>(), "clearButton", clear);
+        // The PLAY button turns to the connection-lost dialog while offline (not in practice games).
+        Click("StartGameButton", selector, "PLAY").gameObject.AddComponent<InternetDialog>();
     }
 
     private static void BuildInGame(GameObject ui)
     {
         GameObject game = Panel(ui, "InGamePanel", typeof(PanelScript), 2);
-        Label("RoundNumberText", game);
-        Node("LanguageFlag", game, typeof(Image));
+        Set(Manager<GameManager>(), "roundNumberText", Label("RoundNumberText", game));
+        Set(Manager<GameManager>(), "languageFlag", Node("LanguageFlag", game, typeof(Image)).GetComponent<Image>());
         foreach (string name in new[] { "ScoreText", "MultiplierText", "PeakText", "OpponentScoreText", "OpponentMultiplierText" })
         {
-            Label(name, game);
+            Set(Manager<ScoreManager>(), name, Label(name, game));
         }
         Node("StripesMask", game, typeof(Image));
         Node("StripesAnimator", game, typeof(Animator));
         GameObject players = Node("ProfilesAnimator", game, typeof(Animator));
-        Node("LocalPlayer", players, typeof(PlayerScript));
-        Node("OpponentPlayer", players, typeof(PlayerScript));
-        Node("LocalAvatarRenderer", players, typeof(CanvasRenderer));
-        Node("OpponentAvatarRenderer", players, typeof(CanvasRenderer));
+        Label("LocalPlayer", players, "YOU");
+        PlayerCard("OpponentPlayer", players, true);
+        foreach (string name in new[] { "LocalAvatarRenderer", "OpponentAvatarRenderer" })
+        {
+            // Each avatar's own material, which AnimationManager tints for the player in turn.
+            Node(name, players, typeof(CanvasRenderer), typeof(Image)).GetComponent<Image>().material = new Material(Shader.Find("UI/Default"));
+        }
 
         GameObject selection = Label("SelectionText", game).gameObject;
         selection.AddComponent<Button>();
         Click("ValidationButton", game, "VALIDATE").gameObject.AddComponent<ButtonStateHandler>();
-        Click("ClearButton", game, "CLEAR").gameObject.AddComponent<ButtonStateHandler>();
+        Button clear = Click("ClearButton", game, "CLEAR");
+        clear.gameObject.AddComponent<ButtonStateHandler>();
+        Set(Manager<SelectionManager>(), "clearButton", clear);
         Node("ValidateIcon", game, typeof(Image));
         Node("LoadingIcon", game, typeof(Image));
 
@@ -310,9 +354,11 @@ public static class GameScene
                 Label(side.Length == 0 ? stat : side + stat, overview);
             }
         }
-        Node("OpponentScript", over, typeof(PlayerScript));
+        PlayerCard("OpponentScript", over, true);
         GameObject moves = Node("MovesListManager", over, typeof(MovesListManager));
         Node("SelectedTurnCursor", moves, typeof(RectTransform));
+        Set(moves.GetComponent<MovesListManager>(), "content", Node("Content", moves).transform);
+        Set(moves.GetComponent<MovesListManager>(), "itemPrefab", RoundRow());
         foreach (string side in new[] { "Right", "Left" })
         {
             MiniGrid(side.ToLowerInvariant() + "WordGrid", moves);
@@ -333,8 +379,23 @@ public static class GameScene
         Click("ShareButton", over, "SHARE");
         Node("ChallengeButtonGameObject", over, typeof(Button), typeof(ChallengeScript));
         Set(over.transform.Find("ChallengeButtonGameObject").GetComponent<ChallengeScript>(), "opponentPlayer", over.transform.Find("OpponentScript").GetComponent<PlayerScript>());
-        Click("PlayAgain", over, "PLAY AGAIN", () => UI.StartGame((int)GameManager.Instance.CurrentGameType));
+        // The game over resets the current game type, so play again starts one of the ended
+        // game's kind: practice again, else a random opponent.
+        GameTypes ended = GameTypes.Practice;
+        GameManager.GameOver += game => ended = game != null && game.GameType != GameTypes.Practice ? GameTypes.Random : GameTypes.Practice;
+        Click("PlayAgain", over, "PLAY AGAIN", () => UI.StartGame((int)ended));
         Click("MainMenu", over, "MAIN MENU", () => UI.OpenMainMenuPanel());
+    }
+
+    /// <summary>The moves list's row: a round's number, and each player's word and score.</summary>
+    private static GameObject RoundRow()
+    {
+        GameObject row = Node("GameRoundPrefab", prefabs, typeof(Image), typeof(GameRound));
+        foreach (string text in new[] { "RoundNumberText", "PlayerWordText", "PlayerScoreText", "OpponentWordText", "OpponentScoreText" })
+        {
+            Label(text, row);
+        }
+        return row;
     }
 
     private static GameObject MiniGrid(string name, GameObject parent)
@@ -346,7 +407,7 @@ public static class GameScene
 
     private static void Stats(GameObject panel)
     {
-        Node("Player", panel, typeof(PlayerScript));
+        PlayerCard("Player", panel, false);
         GameObject stats = Node("Stats", panel, typeof(ObservableStats));
         foreach (string stat in new[] { "LongestWord", "HiScoreWord", "HiScoreGame", "BestAvgLength", "BestAvgScore", "HiMultiplier" })
         {
@@ -363,8 +424,7 @@ public static class GameScene
 
         GameObject user = Panel(ui, "UserPanel", typeof(UserStatsPanel), 2);
         Stats(user);
-        GameObject friend = Node("Friend", user, typeof(FriendScript));
-        Click("FriendButton", friend, "FRIEND");
+        FriendButton(user);
         GameObject challenge = Node("Challenge", user, typeof(Image), typeof(Button), typeof(ChallengeScript));
         Label("Label", challenge, "CHALLENGE");
         Set(challenge.GetComponent<ChallengeScript>(), "opponentPlayer", user.transform.Find("Player").GetComponent<PlayerScript>());
@@ -382,8 +442,48 @@ public static class GameScene
         Click("EditDisplayName", edit, "CHANGE DISPLAYED NAME", () => UI.OpenDisplayNameEditPanel());
 
         GameObject friends = Panel(ui, "FriendsPanel", typeof(PanelScript), 1);
-        Node("FriendsListView", friends, typeof(FriendsListView));
         Label("NoFriendsMessage", friends, "NO FRIENDS YET");
+        GameObject list = Node("FriendsListView", friends, typeof(FriendsListView));
+        Set(list.GetComponent<FriendsListView>(), "itemPrefab", FriendRow());
+        Set(list.GetComponent<FriendsListView>(), "content", Node("Content", list).transform);
+        Click("InviteFriends", friends, "INVITE FRIENDS", () => WCFriendsManager.Instance.InviteMoreFriends());
+        Click("FacebookFriends", friends, "FACEBOOK FRIENDS", () => WCFriendsManager.Instance.GetFacebookFriendsPlayingSoldaRo());
+    }
+
+    /// <summary>
+    /// A player's name and picture, each PlayerScript with its own; a click on another player's
+    /// opens that player's profile.
+    /// </summary>
+    private static PlayerScript PlayerCard(string name, GameObject parent, bool opensProfile)
+    {
+        GameObject card = Node(name, parent, typeof(Image), typeof(PlayerScript));
+        PlayerScript player = card.GetComponent<PlayerScript>();
+        Set(player, "playerName", Label("PlayerName", card));
+        Set(player, "playerAvatar", Node("PlayerAvatar", card, typeof(Image)).GetComponent<Image>());
+        if (opensProfile)
+        {
+            card.AddComponent<Button>().onClick.AddListener(player.OpenProfile);
+        }
+        return player;
+    }
+
+    /// <summary>The add or remove friend button of a player's profile or friends list row.</summary>
+    private static void FriendButton(GameObject parent)
+    {
+        FriendScript friend = Node("Friend", parent, typeof(FriendScript)).GetComponent<FriendScript>();
+        Button button = Click("FriendButton", friend.gameObject, null);
+        Set(friend, "FriendButton", button);
+        Set(friend, "FriendButtonText", Label("FriendButtonText", button.gameObject));
+        Set(friend, "FriendButtonIcon", Node("FriendButtonIcon", button.gameObject, typeof(Image)).GetComponent<Image>());
+    }
+
+    /// <summary>The friends list's row prefab: the friend's card, which opens the profile, and the friend button.</summary>
+    private static GameObject FriendRow()
+    {
+        GameObject row = Node("FriendRow", prefabs, typeof(ListItem));
+        PlayerCard("Player", row, true);
+        FriendButton(row);
+        return row;
     }
 
     private static void BuildStore(GameObject ui)
@@ -393,19 +493,30 @@ public static class GameScene
         {
             foreach (StorePackSize size in Enum.GetValues(typeof(StorePackSize)))
             {
-                if (type >= StorePackType.CoinsSmall && size != default(StorePackSize))
+                // A coin pack's catalog id is named by its size: small, medium and big coins.
+                if (type >= StorePackType.CoinsSmall && size != (StorePackSize)(type - StorePackType.CoinsSmall))
                 {
                     continue;
                 }
-                string name = type >= StorePackType.CoinsSmall ? type.ToString() : type + "-" + size;
-                GameObject pack = Node(name, store, typeof(StorePackUI));
-                Set(pack.GetComponent<StorePackUI>(), "packType", type);
-                Set(pack.GetComponent<StorePackUI>(), "packSize", size);
-                Click("Buy", pack, null);
+                StorePack(store, type >= StorePackType.CoinsSmall ? type.ToString() : type + "-" + size, type, size);
             }
         }
         GameObject coins = Node("Coins", store, typeof(CoinsCounterScript));
         Label("Count", coins, "0");
+    }
+
+    /// <summary>One store tile with its own art, texts and Buy button, as the pack prefab holds them.</summary>
+    private static void StorePack(GameObject store, string name, StorePackType type, StorePackSize size)
+    {
+        GameObject pack = Node(name, store, typeof(StorePackUI));
+        StorePackUI script = pack.GetComponent<StorePackUI>();
+        Set(script, "packType", type);
+        Set(script, "packSize", size);
+        Set(script, "packSprite", Node("PackSprite", pack, typeof(Image)).GetComponent<Image>());
+        Set(script, "storePackTypeText", Label("StorePackTypeText", pack));
+        Set(script, "priceText", Label("PriceText", pack));
+        Set(script, "amountText", Label("AmountText", pack));
+        Click("Buy", pack, null);
     }
 
     private static void BuildSettings(GameObject ui)

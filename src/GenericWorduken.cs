@@ -16,6 +16,10 @@ public class GenericWorduken : ObservableBehaviour<WordukenInfo>
     [SerializeField]
     private Image icon;
 
+    /// <summary>The type's name, where the art has no icon for it.</summary>
+    [SerializeField]
+    private Text label;
+
     private Button button;
     private Animator animator;
 
@@ -90,6 +94,10 @@ public class GenericWorduken : ObservableBehaviour<WordukenInfo>
         }
         bool empty = ItemInfo == null || ItemInfo.Type == WordukenType.NoWorduken;
         icon.enabled = !empty;
+        if (label != null)
+        {
+            label.text = empty ? string.Empty : ItemInfo.Type.Stringify();
+        }
         if (!empty)
         {
             icon.SetSprite(SpriteDpiManager.GetSpriteByName("Worduken-{0}", ItemInfo.Type.Stringify()), true);

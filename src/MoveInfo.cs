@@ -79,7 +79,9 @@ public class MoveInfo : IEquatable<MoveInfo>
                 string[] lettersString = new string[OriginalCoordinates.Length];
                 for (int i = 0; i < OriginalCoordinates.Length; i++)
                 {
-                    lettersString[i] = GridSnapshot[OriginalCoordinates[i]].Letter;
+                    // The snapshot is the grid as shown when played (a Shuffler move keeps the
+                    // shuffled one), so it is read at the tiles played, not at their original places.
+                    lettersString[i] = GridSnapshot[Coordinates[i]].Letter;
                 }
                 lettersValue = ScoreManager.WordToScore(lettersString);
             }

@@ -209,12 +209,13 @@ public class SelectionManager : Singleton<SelectionManager>
 
     /// <summary>
     /// Tries every child node in place of the wildcard and walks the remaining letters from there.
-    /// Words of two tiles or fewer never match. A dead end before the wildcard cannot be saved by
-    /// it, but one after it is cleared on success.
+    /// Words of two letters or fewer never match. A dead end before the wildcard cannot be saved by
+    /// it, but one after it is cleared on success. The letter at position i past the wildcard is
+    /// selectionInfo entry i - 1, the wildcard having no entry.
     /// </summary>
     private bool FindWildCard(int wildCardPosition)
     {
-        int length = CurrentSelection.Length;
+        int length = selectedString.Length;
         if (length <= 2)
             return false;
 
@@ -239,7 +240,7 @@ public class SelectionManager : Singleton<SelectionManager>
                 // still to match.
                 if (DictionaryIterator.Height < length - wildCardIndex - 1)
                     break;
-                if (!DictionaryIterator.Next(selectionInfo[wildCardIndex].Letter))
+                if (!DictionaryIterator.Next(selectionInfo[wildCardIndex - 1].Letter))
                     break;
             }
             // Only a full match ending on an end-of-word node counts; otherwise the iterator is
@@ -352,13 +353,19 @@ public class SelectionManager : Singleton<SelectionManager>
 
         int removeLength = selectedString.Length - index;
         selectedString.Remove(index, removeLength);
+        bool wildCardRemoved = index == WildCardPosition;
         if (IsWildCardUsed && index > WildCardPosition)
             index--;
-        else if (index == WildCardPosition)
-            WildCardPosition = -1;
 
         removeLength = selectionInfo.Count - index;
         selectionInfo.RemoveRange(index, removeLength);
+        // The entry before the wildcard holds it (OnWildCardUsed gave it the position and a
+        // length slot), so it is taken back there.
+        if (wildCardRemoved)
+        {
+            WildCardPosition = -1;
+            CurrentSelection.Length--;
+        }
     }
 
     public void DeselectLastTile(bool dislplayDeselection = true)
@@ -380,6 +387,13 @@ public class SelectionManager : Singleton<SelectionManager>
                 if (WildCardPosition == nextIndexInWord)
                 {
                     DeselectFromIndex(nextIndexInWord + 1);
+                    // Only the wildcard is left: once it is no longer in use (the word was played
+                    // or is a replay), nothing of the word may stay for the next one.
+                    if (nextIndexInWord == 0 && wordukensManager.WordukenInUse.Type != WordukenType.WildCard)
+                    {
+                        ClearSelection(dislplayDeselection);
+                        return;
+                    }
                     if (nextIndexInWord == 0)
                         State = SelectionState.ZeroSelection;
                     else
@@ -492,6 +506,8 @@ public class SelectionManager : Singleton<SelectionManager>
         selectionInfo.Clear();
         selectedString.Clear();
         DictionaryIterator.Reset();
+        // A wildcard used on an empty selection was written to the shared default entry.
+        SelectionInfo.Default = new SelectionInfo();
         State = SelectionState.ZeroSelection;
     }
 

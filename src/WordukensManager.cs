@@ -337,9 +337,9 @@ public class WordukensManager : Singleton<WordukensManager>
             ClearWordukenSlot(worduken);   
         }
 
-        // At a full rack ClearWordukenSlot already re-enabled the buttons; at zero nothing was
-        // disabled.
-        if (WordukensCounter > 0 && WordukensCounter < GameConstants.WordukenMaxCount)
+        // At a full rack ClearWordukenSlot already re-enabled the buttons; at zero the counters may
+        // have disabled them for the game type they last saw.
+        if (WordukensCounter < GameConstants.WordukenMaxCount)
         {
             EnableEquipButtons();
         }
