@@ -245,13 +245,7 @@ public static class GameScene
     private static void BuildWordukensSelector(GameObject ui)
     {
         GameObject selector = Panel(ui, "WordukensSelectorPanel", typeof(WordukensSelectorPanel), 1);
-        GameObject languages = Node("LanguagesTogglesContainer", selector, typeof(ToggleGroup));
-        foreach (string language in new[] { "En", "Fr" })
-        {
-            GameObject toggle = Node(language + "-PreGame", languages, typeof(Toggle), typeof(Animator), typeof(ToggleScript));
-            toggle.GetComponent<Toggle>().group = languages.GetComponent<ToggleGroup>();
-            Label("Label", toggle, language.ToUpperInvariant());
-        }
+        LanguageToggles("LanguagesTogglesContainer", selector, "-PreGame");
         GameObject equip = Node("WordukenEquipButtonsStateHandler", selector);
         foreach (WordukenType type in new[] { WordukenType.BestMove, WordukenType.Incrementor, WordukenType.SingleColor, WordukenType.WildCard, WordukenType.Shuffler })
         {
@@ -519,16 +513,22 @@ public static class GameScene
         Click("Buy", pack, null);
     }
 
-    private static void BuildSettings(GameObject ui)
+    /// <summary>A toggle group of the languages, En and Fr in this order, named language + suffix.</summary>
+    private static void LanguageToggles(string name, GameObject parent, string suffix)
     {
-        GameObject settings = Panel(ui, "SettingsPanel", typeof(PanelScript), 1);
-        GameObject languages = Node("LanguageToggles", settings, typeof(ToggleGroup));
+        GameObject languages = Node(name, parent, typeof(ToggleGroup));
         foreach (string language in new[] { "En", "Fr" })
         {
-            GameObject toggle = Node(language + "-Settings", languages, typeof(Toggle), typeof(Animator), typeof(ToggleScript));
+            GameObject toggle = Node(language + suffix, languages, typeof(Toggle), typeof(Animator), typeof(ToggleScript));
             toggle.GetComponent<Toggle>().group = languages.GetComponent<ToggleGroup>();
             Label("Label", toggle, language.ToUpperInvariant());
         }
+    }
+
+    private static void BuildSettings(GameObject ui)
+    {
+        GameObject settings = Panel(ui, "SettingsPanel", typeof(PanelScript), 1);
+        LanguageToggles("LanguageToggles", settings, "-Settings");
         GameObject toggles = Node("SettingsToggles", settings);
         SettingsManager manager = Manager<SettingsManager>();
         foreach (string name in new[] { "Sound", "Notifications" })
