@@ -333,11 +333,22 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
     /// <summary>Waits for the player's turn and plays a word of the grid (the pick-th found); answers the show at the turn.</summary>
     private static string Play(Player player, string language, int pick)
     {
-        string shown = player.WaitFor("PLAY!", 60);
+        string shown = player.WaitFor("PLAY!", 60), tiles = null;
+        for (int i = 0; i < 20 && (Tiles(shown).Count < 16 || string.Join(",", Tiles(shown)) != tiles); i++)
+        {
+            tiles = string.Join(",", Tiles(shown));
+            shown = player.WaitFor("PLAY!");
+        }
         List<int[]> words = FindWords(shown, language);
         int[] path = words[Math.Min(pick, words.Count - 1)];
         Assert.DoesNotContain("click:", player.Show("swipe " + string.Join(" ", path), "wait 1", "click ValidationButton", "wait 1", "click YES", "wait 1"));
         return shown;
+    }
+
+    /// <summary>The grid's letters as shown; a move still animating shows some tiles empty, so a turn is played once two shows agree.</summary>
+    private static List<string> Tiles(string shown)
+    {
+        return Regex.Matches(shown, @"Tile-\d+/LetterText: \S+").Select(m => m.Value).ToList();
     }
 
     private static string Value(string shown, string name)
