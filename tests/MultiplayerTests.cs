@@ -276,7 +276,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
     private static readonly Dictionary<string, List<KeyValuePair<bool, Dictionary<char, int>>>> Words = new Dictionary<string, List<KeyValuePair<bool, Dictionary<char, int>>>>();
 
     /// <summary>Paths of words of 3 letters or more on the shown grid, from the language's word graph (tiles touch, none twice).</summary>
-    private static List<int[]> FindWords(string shown, string language)
+    private static List<int[]> FindWords(string[] grid, string language)
     {
         lock (Words)
         {
@@ -294,11 +294,6 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
             }
         }
         List<KeyValuePair<bool, Dictionary<char, int>>> graph = Words[language];
-        string[] grid = new string[16];
-        foreach (Match m in Regex.Matches(shown, @"Tile-(\d+)/LetterText: (\S+)"))
-        {
-            grid[int.Parse(m.Groups[1].Value)] = m.Groups[2].Value;
-        }
         List<int[]> found = new List<int[]>();
         Action<List<int>, int> walk = null;
         walk = (path, node) =>
@@ -333,22 +328,29 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
     /// <summary>Waits for the player's turn and plays a word of the grid (the pick-th found); answers the show at the turn.</summary>
     private static string Play(Player player, string language, int pick)
     {
-        string shown = player.WaitFor("PLAY!", 60), tiles = null;
-        for (int i = 0; i < 20 && (Tiles(shown).Count < 16 || string.Join(",", Tiles(shown)) != tiles); i++)
+        string shown = player.WaitFor("PLAY!", 60);
+        string[] grid = Grid(shown), before = null;
+        for (int i = 0; i < 20 && (grid.Contains(null) || before == null || !grid.SequenceEqual(before)); i++)
         {
-            tiles = string.Join(",", Tiles(shown));
+            before = grid;
             shown = player.WaitFor("PLAY!");
+            grid = Grid(shown);
         }
-        List<int[]> words = FindWords(shown, language);
+        List<int[]> words = FindWords(grid, language);
         int[] path = words[Math.Min(pick, words.Count - 1)];
         Assert.DoesNotContain("click:", player.Show("swipe " + string.Join(" ", path), "wait 1", "click ValidationButton", "wait 1", "click YES", "wait 1"));
         return shown;
     }
 
-    /// <summary>The grid's letters as shown; a move still animating shows some tiles empty, so a turn is played once two shows agree.</summary>
-    private static List<string> Tiles(string shown)
+    /// <summary>The grid's letters as shown (null for an empty tile); a move still animating shows some tiles empty, so a turn is played once two shows agree.</summary>
+    private static string[] Grid(string shown)
     {
-        return Regex.Matches(shown, @"Tile-\d+/LetterText: \S+").Select(m => m.Value).ToList();
+        string[] grid = new string[16];
+        foreach (Match m in Regex.Matches(shown, @"Tile-(\d+)/LetterText: (\S+)"))
+        {
+            grid[int.Parse(m.Groups[1].Value)] = m.Groups[2].Value;
+        }
+        return grid;
     }
 
     private static string Value(string shown, string name)
