@@ -115,6 +115,7 @@ public class GameScript : GameButton<GameInfo> {
             case "OPPONENT_ID":
                 // The opponent can be assigned later, for example after random matchmaking, so the
                 // profile is looked up again.
+                opponentScript.IsDefaultOpponent = false;
                 opponentScript.ItemInfo = ProfileManager.Instance.GetProfile(ItemInfo.OpponentId, "OPPONENT", true);
                 break;
             case "ROUND":

@@ -5,7 +5,7 @@ using UnityEngine;
 /// A component that shows one ObservableInfo. Assigning ItemInfo moves the subscription to the new
 /// info and draws it whole (SetDefaultUI, also for null); each later change of the info calls
 /// UpdateUI with the property's name. The subscription lasts while the component is enabled, or
-/// also while disabled when observeWhenDisabled is set.
+/// also while disabled when observeWhenDisabled is set; enabled again, it draws the info whole.
 /// </summary>
 public abstract class ObservableBehaviour<T> : MonoBehaviour where T : ObservableInfo
 {
@@ -42,7 +42,12 @@ public abstract class ObservableBehaviour<T> : MonoBehaviour where T : Observabl
 
     protected virtual void OnEnable()
     {
-        SubscribeToChanges();
+        // Changes made while it was not subscribed were missed: the info is drawn whole again.
+        if (itemInfo != null && !subscribed)
+        {
+            SubscribeToChanges();
+            SetDefaultUI();
+        }
     }
 
     protected virtual void OnDisable()

@@ -37,13 +37,11 @@ public class PoolManager : Singleton<PoolManager>
         }
         if (copy == null)
         {
-            copy = Instantiate(prefab, parent);
+            // Made under this active object first, so that it wakes even when parent is hidden.
+            copy = Instantiate(prefab, transform);
         }
-        else
-        {
-            copy.transform.SetParent(parent, false);
-            copy.transform.SetAsLastSibling();
-        }
+        copy.transform.SetParent(parent, false);
+        copy.transform.SetAsLastSibling();
         copy.SetActive(true);
         return copy;
     }

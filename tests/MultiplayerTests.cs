@@ -125,6 +125,12 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         {
             StartRandomGame(a, b, "Fr");
             PlayRounds(a, b, "Fr", 5);
+            // Right after the game, before any restart, each list has it as ended against the other player.
+            foreach (Player[] pair in new[] { new[] { a, b }, new[] { b, a } })
+            {
+                pair[0].WaitFor("panel: GameOverPanel");
+                Assert.Matches("EndedGamesContainer/[^/]+-Fr-Random/OpponentScript/PlayerName: " + pair[1].Name, pair[0].Show("click MainMenu", "wait 3"));
+            }
             CheckEndedGame(a, b);
         }
     }
@@ -165,7 +171,8 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
             StartRandomGame(a, b, "En");
             Challenge(a, b);
             Play(a, "En", 0);
-            a.Show("back", "wait 3");
+            // The random game's row, made before b joined, names b once matched.
+            Assert.Matches("PlayerTurnGamesContainer/[^/]+-Random/OpponentScript/PlayerName: " + b.Name, a.Show("back", "wait 3"));
             b.Show("back");
             b.WaitFor(a.Name + " has challenged you to a game.");
             string id = GameId(b.Show(), "GameInvitationsContainer");

@@ -50,10 +50,10 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
             .Concat(Play("")).Concat(Use("WildCard")).Concat(new[] { "swipe 4 8 9 5 6", "wait 1", "show", "click ClearButton", "wait 1", "show", "click KEEP", "wait 1" })
             .Concat(Play("", 11)).Concat(Use("SingleColor")).Concat(new[] { "back", "wait 1", "show", "click GO BACK", "wait 1" }).Concat(Play("5 3 6 8 4"))
             .Concat(Use("Incrementor")).Concat(Play("9 4 1 0 5 8", 12))
-            .Concat(new[] { "click PlayAgain", "wait 1", "toggle Fr-PreGame", "click Equip-Shuffler", "click StartGameButton", "wait 3", "show" }).Concat(Use("Shuffler")).ToArray();
+            .Concat(new[] { "click MainMenu", "wait 3", "show", "click ResultText", "wait 2", "click PlayAgain", "wait 1", "toggle Fr-PreGame", "click Equip-Shuffler", "click StartGameButton", "wait 3", "show" }).Concat(Use("Shuffler")).ToArray();
         string[] shows = Shows(new HostProcess().Run(this.server.Url, commands));
 
-        Assert.Equal(18, shows.Length);
+        Assert.Equal(19, shows.Length);
         // The first grid, drawn from the language's letters, each tile with its letter's score.
         Assert.Contains("RoundNumberText: ROUND 1 OUT OF 5", shows[0]);
         Assert.Contains("Tile-0/LetterText: I", shows[0]);
@@ -93,9 +93,13 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
         Assert.Contains("OverviewSubscreen/OpponentFinalScoreText: " + opponent + "\n", over);
         Assert.Contains(opponent < 96 ? "PlayerWinnerTag: YOU WIN" : "OpponnetWinnerTag: OPPONENT WINS", over);
 
+        // The menu's list, without a restart, has the game as ended with its final score, from where it opens again.
+        Assert.Matches("EndedGamesContainer/[^/]+-En-Practice/ScoreText: 96 - " + opponent + "\n", shows[16]);
+        Assert.DoesNotContain("PlayerTurnGamesContainer/", shows[16]);
+
         // Play again starts a new game (in French) from its first round, where Shuffler moves the letters around.
-        Assert.Contains("RoundNumberText: ROUND 1 OUT OF 5", shows[16]);
-        string[] before = Letters(shows[16]), after = Letters(shows[17]);
+        Assert.Contains("RoundNumberText: ROUND 1 OUT OF 5", shows[17]);
+        string[] before = Letters(shows[17]), after = Letters(shows[18]);
         Assert.NotEqual(before, after);
         Assert.Equal(before.OrderBy(l => l), after.OrderBy(l => l));
     }
