@@ -199,9 +199,7 @@ public static class GameScene
         {
             Label(text, button);
         }
-        GameObject opponent = Node("OpponentScript", button, typeof(PlayerScript));
-        Label("PlayerName", opponent);
-        Node("PlayerAvatar", opponent, typeof(Image));
+        PlayerCard("OpponentScript", button, false);
         return button;
     }
 
