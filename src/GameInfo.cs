@@ -222,13 +222,13 @@ public class GameInfo : GameBaseInfo
     {
         get
         {
-            // Only a warning is logged here. If CurrentRound is null, the line after this still
-            // dereferences it.
+            // Only a warning is logged here; a missing round reads as the default time, as a
+            // missing timestamp does.
             if ((CurrentRound == null) || (CurrentRound.CreationTime == default(System.DateTime)))
             {
                 Debug.LogWarningFormat("LastRoundTimeStamp not found. This should not happen again.");
             }   
-            return CurrentRound.CreationTime;
+            return CurrentRound == null ? default(System.DateTime) : CurrentRound.CreationTime;
         }
     }
      
@@ -1540,7 +1540,7 @@ public class GameInfo : GameBaseInfo
                     round = GetRound(filter - 1);
                     round.PlayerMove = null;
                     turnNumber -= LocalPlayerNumber;
-                    roundNumber = filter;
+                    roundNumber = filter - 1;
                     state = GameStates.P1Waiting -1 + OpponentNumber;
                     break;
                 case CustomEventCodes.NewRound:

@@ -17,15 +17,16 @@ public class GameRoundInfo : ObservableInfo
         OpponentNumber = gameInfo.OpponentNumber;
 
         CreationTime = (data["ts"] as string).ToDateTime();
-        RoundNumber = (byte)data["r"];
+        // Round 0 is written without "r" (see ToHashtable).
+        RoundNumber = data.ContainsKey("r") ? (byte)data["r"] : 0;
 
         // Every round's "gs" entry holds only the tiles that changed; round 0 carries the full
-        // grid, so there the same table also serves as the snapshot.
-        ChangedTiles = (data["gs"] as Hashtable).ToTileInfoArray();
+        // grid, as a string array, so there the same tiles also serve as the snapshot.
+        ChangedTiles = RoundNumber == 0 ? (data["gs"] as string[]).ToTileInfoArray() : (data["gs"] as Hashtable).ToTileInfoArray();
 
         if (RoundNumber == 0)
         {
-            GridSnapshot = (data["gs"] as Hashtable).ToTileInfoArray();
+            GridSnapshot = (data["gs"] as string[]).ToTileInfoArray();
         }
         else
         {
@@ -277,8 +278,8 @@ public class GameRoundInfo : ObservableInfo
     }
 
     /// <summary>
-    /// Round 0 is written with "ts" and "gs" only, and "gs" is a string array. The Hashtable
-    /// constructor reads "r" as a byte, so a map without "r" cannot be read back by it.
+    /// Round 0 is written with "ts" and "gs" only, and "gs" is a string array; the Hashtable
+    /// constructor reads a map without "r" as round 0.
     /// </summary>
     public Hashtable ToHashtable()
     {

@@ -35,7 +35,8 @@ public class MoveInfo : IEquatable<MoveInfo>
             // network is rebuilt from the grid.
             if (string.IsNullOrEmpty(word))
             {
-                if (GridSnapshot == null || OriginalCoordinates == null)
+                // The field is read, as the property's warning formats this move, which reads Word.
+                if (gridSnapshot == null || OriginalCoordinates == null)
                 {
                     Debug.LogError("MoveInfo.GridSnapshot or MoveInfo.OriginalCoordinates is null");
                     return null;

@@ -38,9 +38,9 @@ public class WordukenInfo : ObservableInfo
     {
         OwnerNr = actorNr;
         Index = i;
-        Turn = (int)parameters["t"];
-        // This dictionary path stores the type as int, unlike the byte used in the Hashtable path.
-        Type = (WordukenType)(int)parameters["wt"];
+        // A number may arrive boxed as any integer type (ToDictionary writes the type as a byte).
+        Turn = Convert.ToInt32(parameters["t"]);
+        Type = (WordukenType)Convert.ToInt32(parameters["wt"]);
         UsedInMove = (bool)parameters["v"];
     }
     public int Index { get; set; }

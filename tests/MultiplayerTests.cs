@@ -228,6 +228,40 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         }
     }
 
+    [Fact]
+    public void AGamesRecordsAreReadBackAsWrittenAndAnEndOfRoundIsUndoneToItsRound()
+    {
+        var game = new GameInfo(2) { Id = "test-Random", GameType = GameTypes.Random, State = GameStates.Playing };
+        // The current round not yet dealt reads as no timestamp.
+        Assert.Equal(default(DateTime), game.LastRoundTimeStamp);
+        DateTime dealt = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+        game.AddNewRound(0, dealt, Enumerable.Range(0, 16).Select(i => new TileInfo(i, i % 4, "A")).ToArray());
+
+        // Round 0 as sent to the opponent (no round number, the full grid), a worduken and a move whose word is
+        // to be rebuilt are read back.
+        var first = new GameRoundInfo(game, game.GetRound(0).ToHashtable());
+        Assert.Equal(0, first.RoundNumber);
+        Assert.Equal(16, first.GridSnapshot.Length);
+        var worduken = new WordukenInfo(2, 0, new WordukenInfo(2, 0, WordukenType.WildCard, 4).ToDictionary());
+        Assert.Equal(WordukenType.WildCard, worduken.Type);
+        Assert.Equal(4, worduken.Turn);
+        Assert.Contains("t#=1", new MoveInfo { TurnNumber = 1, PlayerNumber = 1 }.ToString());
+
+        // The opponent moves, then the local move ends the round and the next round is dealt, pending its event.
+        Assert.Equal(0, game.OpponentScore);
+        Assert.True(game.AddMove(new MoveInfo { TurnNumber = 1, PlayerNumber = 1, Coordinates = new[] { 4, 5, 6 }, LettersValue = 3 }));
+        Assert.True(game.AddMove(new MoveInfo { TurnNumber = 3, PlayerNumber = 2, Coordinates = new[] { 0, 1, 2 }, LettersValue = 3 }));
+        game.AddNewRound(1, dealt.AddMinutes(1), new[] { new TileInfo(0, 0, "B") });
+        Assert.Equal(1, game.RoundNumber);
+        Assert.True(game.AddPendingEvent(CustomEventCodes.EndOfRound, 1));
+        // Undoing it takes the move back and returns to round 0, where the local player plays again.
+        Assert.True((bool)typeof(GameInfo).GetMethod("RevertEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(game, new object[] { CustomEventCodes.EndOfRound, 1 }));
+        Assert.Equal(0, game.RoundNumber);
+        Assert.Null(game.GetRound(0).PlayerMove);
+        Assert.Equal(dealt, game.LastRoundTimeStamp);
+    }
+
     /// <summary>From the game with b, a challenges b (b's profile, CHALLENGE, YES) and starts the challenge game.</summary>
     private static void Challenge(Player a, Player b)
     {
