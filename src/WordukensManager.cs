@@ -394,8 +394,8 @@ public class WordukensManager : Singleton<WordukensManager>
             // Button i maps to enum value i+1, so the list order must match WordukenType with its
             // first value skipped.
             WordukenType type = (WordukenType)(i + 1);
-            // Practice games and the Shuffler ignore stock; other types need at least one item.
-            bool isEnable = GameManager.Instance.CurrentGameType == GameTypes.Practice || type == WordukenType.Shuffler || WordukensInventory[type].ItemsCount > 0;
+            // Practice games and the Shuffler ignore stock; other types need an item not on the rack.
+            bool isEnable = GameManager.Instance.CurrentGameType == GameTypes.Practice || type == WordukenType.Shuffler || WordukensInventory[type].TempCount > 0;
             equipButton.SetInteractable(isEnable);
         }
     }

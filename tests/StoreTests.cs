@@ -70,11 +70,16 @@ public class StoreTests : IClassFixture<ServerFixture>
         Assert.Equal(3, player.Inventory.Single(i => i.ItemId.EndsWith(".Worduken.WildCard")).RemainingUses);
 
         // The next start: the menu's coins and the counts on the equip buttons before a game that spends them.
-        shows = Shows(host.Run(this.server.Url, "wait 4", "show", "click Random", "wait 2", "show"));
+        shows = Shows(host.Run(this.server.Url, "wait 4", "show", "click Random", "wait 2", "show", "click Equip-WildCard", "click Equip-WildCard",
+            "click Equip-WildCard", "click Equip-Shuffler", "click Shuffler", "wait 1", "show"));
         Assert.Contains("Coins/Count: 70", shows[0]);
         Assert.StartsWith("WordukensSelectorPanel", shows[1]);
         Assert.Contains("Equip-WildCard/Count: 3", shows[1]);
         Assert.Contains("Equip-Incrementor/Count: 0", shows[1]);
+        // The three on the rack and a Shuffler fill it; taking the Shuffler off frees a slot, but no
+        // WildCard is left to equip.
+        Assert.Contains("Equip-WildCard/Count: 0", shows[2]);
+        Assert.Contains("Equip-WildCard [button] (inactive)", shows[2]);
     }
 
     [Fact]
