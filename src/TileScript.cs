@@ -202,6 +202,11 @@ public class TileScript : MonoBehaviour {
         SelectionManager.SelectionChanged -= OnSelectionChange;
     }
 
+    // A tile destroyed while shown lets go of the static event too.
+    void OnDestroy() {
+        SelectionManager.SelectionChanged -= OnSelectionChange;
+    }
+
     /// <summary>
     /// Paired with Hide; calling Show twice without Hide would subscribe the handler twice.
     /// </summary>
