@@ -390,7 +390,8 @@ public class GameManager : Singleton<GameManager>
 		{
 			Debug.LogErrorFormat("Trying to quit game but CurrentGame is null, CurrentScreenState={0}", CurrentScreenState.Stringify());
 		}
-		// Unexpected states are only logged; quitting still goes ahead below.
+		// Unexpected states are only logged and quitting still goes ahead below; a second press
+		// while quitting is ignored.
 		switch (CurrentScreenState)
 		{
 		case GameScreenStates.MainMenu:
@@ -401,7 +402,7 @@ public class GameManager : Singleton<GameManager>
 			break;
 		case GameScreenStates.Quitting:
 			Debug.LogWarningFormat("Already quitting game {0}! Button pressed twice?", text.Stringify());
-			break;
+			return;
 		}
 		// Quitting while a one-use power-up is active asks for confirmation because it would be
 		// lost; Incrementor and the empty slot quit at once.
@@ -960,8 +961,11 @@ public class GameManager : Singleton<GameManager>
 			return;
 		}
 		GameInfo game = GamesListManager.GetGame(gameId);
-		// GetGame may return null here; unlike the other paths, no check is made.
-		game.MarkWordukenAsUsed(worduken);
+		// GetGame returns null for a game that is not in the stored list.
+		if (!game.IsNull())
+		{
+			game.MarkWordukenAsUsed(worduken);
+		}
 	}
 
 	internal void OnOpponentMove(string gameId, MoveInfo move)
@@ -980,7 +984,7 @@ public class GameManager : Singleton<GameManager>
 			return;
 		}
 		GameInfo game = GamesListManager.GetGame(gameId);
-		if (game.OpponentNumber != move.PlayerNumber)
+		if (game.IsNull() || game.OpponentNumber != move.PlayerNumber)
 		{
 			Debug.LogErrorFormat("Unexpected PlayerNumber, m=({0}) g=({1})", move, game);
 			return;
@@ -1007,7 +1011,7 @@ public class GameManager : Singleton<GameManager>
 			return;
 		}
 		GameInfo game = GamesListManager.GetGame(gameId);
-		if (game.OpponentNumber != move.PlayerNumber)
+		if (game.IsNull() || game.OpponentNumber != move.PlayerNumber)
 		{
 			Debug.LogErrorFormat("Unexpected PlayerNumber, m=({0}) g=({1})", move, game);
 			return;
