@@ -122,7 +122,10 @@ public class GridManager : Singleton<GridManager>
     public void Hide(TileInfo[] tiles)
     {
         if (tiles == null)
+        {
             Debug.LogWarning("tilesScripts are null");
+            return;
+        }
 
         for (int i = 0; i < tiles.Length; i++)
         {

@@ -334,6 +334,7 @@ public class ScoreManager : Singleton<ScoreManager>
         // The animation runs from the move's own before and after values, not from the displayed
         // opponent score.
         StartCoroutine(IncrementScore(OpponentScoreText, opponentMove.ScoreBeforeMove, opponentMove.ScoreAfterMove, 1f / score));
+        this.opponentScore = opponentMove.ScoreAfterMove;
 
         OpponentMultiplier = opponentMove.MultiplierAfterMove;
         ResetSelectionScore();

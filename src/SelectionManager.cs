@@ -91,11 +91,11 @@ public class SelectionManager : Singleton<SelectionManager>
             return;
         }
 
-        if (loading)
-            validationButton.image.color = pendingButtonColor;
         loadingIcon.SetActiveSafe(loading);
         validateIcon.SetActiveSafe(!loading);
         DisableButton(validationButton);
+        if (loading)
+            validationButton.image.color = pendingButtonColor;
     }
 
     /// <summary>
