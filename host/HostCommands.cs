@@ -64,7 +64,9 @@ public class HostCommands
                 case "tap":
                     Vector2 at = GameScene.TileCenter(int.Parse(words[1]));
                     this.perFrame.Enqueue(() => Touch(TouchPhase.Began, at, Vector2.zero));
-                    this.perFrame.Enqueue(() => Touch(TouchPhase.Ended, at, Vector2.zero));
+                    // A finger held still on a tap still jitters by a pixel.
+                    this.perFrame.Enqueue(() => Touch(TouchPhase.Moved, at + new Vector2(1f, 0f), new Vector2(1f, 0f)));
+                    this.perFrame.Enqueue(() => Touch(TouchPhase.Ended, at + new Vector2(1f, 0f), Vector2.zero));
                     break;
                 case "swipe":
                     Swipe(Rest(line, 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray());
@@ -136,7 +138,8 @@ public class HostCommands
         Vector2 previous = start;
         foreach (int tile in tiles)
         {
-            Vector2 from = previous, to = GameScene.TileCenter(tile) + new Vector2(1f, 1f);
+            // A swiping finger moves some pixels a frame, on the first tile too.
+            Vector2 from = previous, to = GameScene.TileCenter(tile) + new Vector2(10f, 10f);
             this.perFrame.Enqueue(() => Touch(TouchPhase.Moved, to, to - from));
             previous = to;
         }

@@ -13,9 +13,10 @@ public class InputManager : Singleton<InputManager>
     private EventSystem eventSystem = null;
 
     /// <summary>
-    /// Compared with the per-frame deltaPosition, which Unity reports in pixels.
+    /// Compared with the per-frame deltaPosition, which Unity reports in pixels: a finger held
+    /// still on a tap jitters by a pixel or two.
     /// </summary>
-    public float maxTapScreenTravel = 0.05f;
+    public float maxTapScreenTravel = 5f;
 
 
     List<RaycastResult> hits = new List<RaycastResult>();

@@ -50,10 +50,11 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
             .Concat(Play("")).Concat(Use("WildCard")).Concat(new[] { "swipe 4 8 9 5 6", "wait 1", "show", "click ClearButton", "wait 1", "show", "click KEEP", "wait 1" })
             .Concat(Play("", 11)).Concat(Use("SingleColor")).Concat(new[] { "back", "wait 1", "show", "click GO BACK", "wait 1" }).Concat(Play("5 3 6 8 4"))
             .Concat(Use("Incrementor")).Concat(Play("9 4 1 0 5 8", 12))
-            .Concat(new[] { "click MainMenu", "wait 3", "show", "click ResultText", "wait 2", "click PlayAgain", "wait 1", "toggle Fr-PreGame", "click Equip-Shuffler", "click StartGameButton", "wait 3", "show" }).Concat(Use("Shuffler")).ToArray();
+            .Concat(new[] { "click MainMenu", "wait 3", "show", "click ResultText", "wait 2", "click PlayAgain", "wait 1", "toggle Fr-PreGame", "click Equip-Shuffler", "click StartGameButton", "wait 3", "show" }).Concat(Use("Shuffler"))
+            .Concat(new[] { "swipe 0 1", "tap 0", "wait 1", "show" }).ToArray();
         string[] shows = Shows(new HostProcess().Run(this.server.Url, commands));
 
-        Assert.Equal(19, shows.Length);
+        Assert.Equal(20, shows.Length);
         // The first grid, drawn from the language's letters, each tile with its letter's score.
         Assert.Contains("RoundNumberText: ROUND 1 OUT OF 5", shows[0]);
         Assert.Contains("Tile-0/LetterText: I", shows[0]);
@@ -102,6 +103,8 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
         string[] before = Letters(shows[17]), after = Letters(shows[18]);
         Assert.NotEqual(before, after);
         Assert.Equal(before.OrderBy(l => l), after.OrderBy(l => l));
+        // A tap on the first tile of a selection, with the finger's jitter, clears it.
+        Assert.Contains("SelectionText: ROUND 1, PLAY!", shows[19]);
     }
 
     [Fact]
