@@ -9,19 +9,31 @@ public class DawgIterator
     public int Index;
 
     private LanguageInfo language;
+    private readonly System.Action<LanguageInfo> languageChanged;
 
     public DawgIterator(Languages lang)
     {
         ChangeLanguage(lang);
-        // Static subscription keeps the iterator alive and switches it with the game language; the
-        // finalizer unsubscribes.
-        LanguageInfo.LanguageChanged += ChangeLanguage;
+        // Static subscription switches the iterator with the game language; it holds the iterator
+        // only weakly, so a dropped iterator is collected and its finalizer unsubscribes.
+        LanguageInfo.LanguageChanged += languageChanged = WeakHandler(this);
     }
 
     public DawgIterator(LanguageInfo lang)
     {
         ChangeLanguage(lang);
-        LanguageInfo.LanguageChanged += ChangeLanguage;
+        LanguageInfo.LanguageChanged += languageChanged = WeakHandler(this);
+    }
+
+    private static System.Action<LanguageInfo> WeakHandler(DawgIterator iterator)
+    {
+        var weak = new System.WeakReference<DawgIterator>(iterator);
+        return lang =>
+        {
+            DawgIterator target;
+            if (weak.TryGetTarget(out target))
+                target.ChangeLanguage(lang);
+        };
     }
 
     public Languages LanguageCode
@@ -60,7 +72,7 @@ public class DawgIterator
 
     ~DawgIterator()
     {
-        LanguageInfo.LanguageChanged -= ChangeLanguage;
+        LanguageInfo.LanguageChanged -= languageChanged;
     }
 
     public void Reset()

@@ -163,6 +163,12 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
         var french = new DawgIterator(LanguageInfo.GetLanguageInfo(Languages.Fr));
         Assert.True(Walk(french, "SALON"));
         Assert.False(Walk(french, "PATHS"));
+        // An iterator no longer used is collected, though the language's event still names it.
+        WeakReference dropped = DroppedIterator();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(dropped.IsAlive);
 
         // Tiles of no colour: the best word is the best path of neighbours, PAPAW (12 points).
         TileInfo[] grid = "ITPAHPAWSTKUKCTI".Select((letter, i) => new TileInfo(i, 0, letter.ToString())).ToArray();
@@ -174,6 +180,12 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
             grid[i].ColorIndex = 1;
         }
         Assert.Equal(new[] { 4, 3, 7, 12 }, bot.FindBestWordInGrid(Languages.En, grid));
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference DroppedIterator()
+    {
+        return new WeakReference(new DawgIterator(LanguageInfo.GetLanguageInfo(Languages.En)));
     }
 
     private static bool Walk(DawgIterator iterator, string word)
