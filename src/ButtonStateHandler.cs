@@ -29,12 +29,11 @@ public class ButtonStateHandler : MonoBehaviour
     protected virtual void Start()
     {
         button = gameObject.GetComponent<Button>();
-        // Runs before targetTexts is filled, so text alpha is not set on this first call; labels
-        // keep their authored colour until a later SetInteractable.
-        SetInteractable(button.interactable);
         targetTexts = GetComponentsInChildren<Text>();
 
         if (!buttonSprite) buttonSprite = GetComponent<Image>();
+        // Runs once the labels and the button image are gathered, so the first state reaches them.
+        SetInteractable(button.interactable);
 
         // With grayscaleWhenDisabled set and no material assigned, the material copy in Enable and
         // Disable will fail.
@@ -74,7 +73,8 @@ public class ButtonStateHandler : MonoBehaviour
         else
         {
             // A fresh material copy is made on every call, so each button's range value stays its
-            // own and the shared asset is not changed.
+            // own and the shared asset is not changed; the previous copy is destroyed.
+            if (material) Destroy(material);
             material = new Material(grayscaleMaterial);
             // Range 1 shows full colour here; Disable sets 0.
             material.SetFloat(GameConstants.Material_Range, 1f);
@@ -99,6 +99,7 @@ public class ButtonStateHandler : MonoBehaviour
         }
         else
         {
+            if (material) Destroy(material);
             material = new Material(grayscaleMaterial);
             material.SetFloat(GameConstants.Material_Range, 0f);
 

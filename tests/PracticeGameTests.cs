@@ -188,6 +188,30 @@ public class PracticeGameTests : IClassFixture<ServerFixture>
         return new WeakReference(new DawgIterator(LanguageInfo.GetLanguageInfo(Languages.En)));
     }
 
+    [Fact]
+    public void AnEquipButtonThatStartsUnusableFadesItsLabelAndGreysItsImage()
+    {
+        var equip = SceneKit.Node("Equip-Test", (Transform)null, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+        equip.SetActive(false);
+        equip.GetComponent<UnityEngine.UI.Button>().interactable = false;
+        var grayscale = new Material((Shader)null) { name = "Grayscale" };
+        var handler = equip.AddComponent<ButtonStateHandler>();
+        SceneKit.Set(handler, "grayscaleMaterial", grayscale);
+        SceneKit.Set(handler, "grayscaleWhenDisabled", true);
+        var label = SceneKit.Node("Label", equip, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        equip.SetActive(true);
+        EngineLoop.Frame(1f / 30f);
+        Assert.Equal(0.5f, label.color.a);
+        Material greyed = equip.GetComponent<UnityEngine.UI.Image>().material;
+        Assert.Equal("Grayscale", greyed.name);
+        Assert.Equal(0f, greyed.GetFloat(GameConstants.Material_Range));
+        // Usable again: a new copy at full colour, and the label opaque.
+        handler.SetInteractable(true);
+        Assert.Equal(1f, label.color.a);
+        Assert.Equal(1f, equip.GetComponent<UnityEngine.UI.Image>().material.GetFloat(GameConstants.Material_Range));
+        UnityEngine.Object.Destroy(equip);
+    }
+
     private static bool Walk(DawgIterator iterator, string word)
     {
         iterator.Reset();
