@@ -124,12 +124,13 @@ public class LoaderScript : MonoBehaviour
             timer += Time.deltaTime;
         }
 
-        // When the loader is dismissed normally, or when the data request was the caller's own, a
-        // timeout does nothing further.
-        if (isDeployed && setGamesListToLoadFromCache)
+        // When the loader is dismissed normally, a timeout does nothing further; otherwise it
+        // dismisses the loader, and loads the list from cache only when the caller asked for it.
+        if (isDeployed)
         {
             DismissLoader();
-            GamesListManager.Instance.InstantiateGamesList();
+            if (setGamesListToLoadFromCache)
+                GamesListManager.Instance.InstantiateGamesList();
         }
     }
 

@@ -262,6 +262,28 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         Assert.Equal(dealt, game.LastRoundTimeStamp);
     }
 
+    [Fact]
+    public void APullToRefreshThatGetsNoDataIsDismissedWhenItsWatchdogTimesOut()
+    {
+        var go = SceneKit.Node("Loader-Test", (UnityEngine.Transform)null, typeof(UnityEngine.Animator), typeof(LoaderScript));
+        LoaderScript loader = go.GetComponent<LoaderScript>();
+        UnityEngine.Animator animator = go.GetComponent<UnityEngine.Animator>();
+        int play = UnityEngine.Animator.StringToHash("Play");
+        // Deployed by a pull as StartLoading does, without its data request, which then never answers.
+        loader.LoaderTransform.localScale = UnityEngine.Vector3.one;
+        loader.isDeployed = true;
+        animator.SetBool(play, true);
+        loader.StartCoroutine(loader.TimeoutWatchdog());
+        for (int i = 0; i < 52; i++)
+        {
+            UnityEngine.EngineLoop.Frame(1f);
+        }
+        Assert.False(loader.isDeployed);
+        Assert.False(animator.GetBool(play));
+        Assert.Equal(0f, loader.LoaderTransform.localScale.x);
+        UnityEngine.Object.Destroy(go);
+    }
+
     /// <summary>From the game with b, a challenges b (b's profile, CHALLENGE, YES) and starts the challenge game.</summary>
     private static void Challenge(Player a, Player b)
     {
