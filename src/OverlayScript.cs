@@ -40,6 +40,8 @@ public class OverlayScript : MonoBehaviour
     {
         if (!Deployed) return;
         Deployed = false;
+        // Its timeout loop ends here, so a Display right after starts the only one.
+        StopAllCoroutines();
         overlayLoaderCanvas.enabled = false;
     }
 

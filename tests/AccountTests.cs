@@ -185,6 +185,27 @@ public class AccountTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
+    public void TheWaitOverlayShownAgainRightAfterItsDismissalKeepsItsWholeTimeout()
+    {
+        var overlay = SceneKit.Node("OverlayLoader-Test", (UnityEngine.Transform)null, typeof(UnityEngine.Canvas));
+        overlay.SetActive(false);
+        SceneKit.Node("Message", overlay, typeof(UnityEngine.UI.Text));
+        OverlayScript script = overlay.AddComponent<OverlayScript>();
+        overlay.SetActive(true);
+        script.Display("SIGNING IN", 10f);
+        UnityEngine.EngineLoop.Frame(1f);
+        script.Dismiss();
+        script.Display("SIGNING IN", 10f);
+        for (int i = 0; i < 7; i++)
+        {
+            UnityEngine.EngineLoop.Frame(1f);
+        }
+        Assert.True(script.Deployed);
+        script.Dismiss();
+        UnityEngine.Object.Destroy(overlay);
+    }
+
+    [Fact]
     public void ThePlayButtonTellsOfTheLostConnectionAndTheGameReconnectsWhenTheServerIsBack()
     {
         using (var own = new ServerFixture())
