@@ -15,11 +15,12 @@ public class CheckToggleScript : ToggleScript
 
     protected override void Start()
     {
-        base.Start();
         // The label text is captured once in Start, so later edits to it in the editor or code are
-        // lost; ON and OFF are appended to that original.
+        // lost; ON and OFF are appended to that original. It is captured before the base applies
+        // a value assigned while inactive.
         toggleText = GetComponentInChildren<Text>();
         originalText = toggleText.text;
+        base.Start();
     }
 
     protected override void Toggle(bool isOn)

@@ -7,7 +7,7 @@ public class ToggleScript : BetterToggle
     private Animator toggleAnimator;
     /// <summary>
     /// Null means no value has been assigned yet. Until then IsOn reads false and OnEnable skips
-    /// syncing.
+    /// syncing; an enable before Start skips it too, and Start applies the value.
     /// </summary>
     private bool? isOn;
 
@@ -20,8 +20,8 @@ public class ToggleScript : BetterToggle
             if (isOn != value || isOn == null)
             {
                 isOn = value;
-                // An inactive toggle only stores the value. OnEnable applies it later, since the
-                // animator cannot be driven while inactive.
+                // An inactive toggle only stores the value. OnEnable (or Start, on the first
+                // enable) applies it later, since the animator cannot be driven while inactive.
                 if (isActiveAndEnabled)
                     Toggle(value);
             }
@@ -33,11 +33,13 @@ public class ToggleScript : BetterToggle
         base.Start();
         toggleAnimator = GetComponent<Animator>();
         toggle.onValueChanged.AddListener(Toggle);
+        if (isOn != null)
+            Toggle(IsOn);
     }
 
     void OnEnable()
     {
-        if (isOn != null)
+        if (isOn != null && !toggle.IsNull())
             Toggle(IsOn);
     }
 

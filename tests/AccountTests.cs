@@ -185,6 +185,24 @@ public class AccountTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
+    public void ASettingAssignedWhileItsToggleIsInactiveShowsOnceTheToggleIsActivated()
+    {
+        var sound = SceneKit.Node("Sound-Test", (UnityEngine.Transform)null, typeof(UnityEngine.UI.Toggle), typeof(UnityEngine.Animator));
+        sound.SetActive(false);
+        sound.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        UnityEngine.UI.Text label = SceneKit.Node("Label", sound, typeof(UnityEngine.UI.Text)).GetComponent<UnityEngine.UI.Text>();
+        label.text = "SOUND";
+        var toggle = sound.AddComponent<CheckToggleScript>();
+        SceneKit.Set(toggle, "iconImage", SceneKit.Node("IconImage", sound, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>());
+        toggle.IsOn = false;
+        sound.SetActive(true);
+        UnityEngine.EngineLoop.Frame(1f / 30f);
+        Assert.Equal("SOUND OFF", label.text);
+        Assert.False(sound.GetComponent<UnityEngine.UI.Toggle>().isOn);
+        UnityEngine.Object.Destroy(sound);
+    }
+
+    [Fact]
     public void TheWaitOverlayShownAgainRightAfterItsDismissalKeepsItsWholeTimeout()
     {
         var overlay = SceneKit.Node("OverlayLoader-Test", (UnityEngine.Transform)null, typeof(UnityEngine.Canvas));
