@@ -93,9 +93,18 @@ public class DeviceMetrics : Singleton<DeviceMetrics>
     private void Awake()
     {
         // Metrics must be read before the range is chosen, and the range must be chosen before any
-        // sprites load.
-        GetAndroidMetrics();
-        SetAndroidDpiRange();
+        // sprites load. Only Android has the Java bridge; elsewhere (the editor too) the screen's
+        // metrics and the fixed range are used.
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            GetAndroidMetrics();
+            SetAndroidDpiRange();
+        }
+        else
+        {
+            GetMetrics();
+            SetDpiRange();
+        }
         SpriteDpiManager.LoadSprites(dpiRange);
         SpriteDpiManager.LoadAnimatedSprites(dpiRange);
     }

@@ -17,6 +17,9 @@ public static class StandInSettings
     /// <summary>Seed of UnityEngine.Random; null for a time-based seed.</summary>
     public static int? Seed;
 
+    /// <summary>The platform that Application.platform answers; the Android bridge works only on Android.</summary>
+    public static UnityEngine.RuntimePlatform Platform = UnityEngine.RuntimePlatform.Android;
+
     /// <summary>Display metrics that the device stand-in answers.</summary>
     public static int ScreenWidth = 1080, ScreenHeight = 1920, DensityDpi = 420;
 

@@ -17,6 +17,25 @@ public class StartTests
     }
 
     [Fact]
+    public void OffAndroidTheDeviceMetricsComeFromTheScreenAndTheRangeIsTheFixedOne()
+    {
+        UnityEngine.RuntimePlatform platform = StandInSettings.Platform;
+        StandInSettings.Platform = UnityEngine.RuntimePlatform.LinuxEditor;
+        var go = new UnityEngine.GameObject("DeviceMetrics-Test");
+        try
+        {
+            DeviceMetrics metrics = go.AddComponent<DeviceMetrics>();
+            Assert.Equal(DpiRange.xxhdpi, metrics.dpiRange);
+            Assert.Equal(StandInSettings.ScreenWidth, DeviceMetrics.WidthPixels);
+        }
+        finally
+        {
+            StandInSettings.Platform = platform;
+            UnityEngine.Object.Destroy(go);
+        }
+    }
+
+    [Fact]
     public void BackOnARootPanelAsksBeforeQuitting()
     {
         var host = new HostProcess();

@@ -2,7 +2,8 @@
 // One dispatcher answers each call the game makes, in the plainest way: display metrics from
 // StandInSettings, the window (bar flags) accepting anything, permissions granted, camera and gallery
 // answering with StandInSettings.PicturePath, share printing to standard output. Answers to a named
-// object go by SendMessage in a later frame. Calls it does not know return default values.
+// object go by SendMessage in a later frame. Calls it does not know return default values. Off Android
+// (StandInSettings.Platform) its objects cannot be made, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,8 +17,13 @@ namespace UnityEngine
         private readonly Dictionary<string, object> fields = new Dictionary<string, object>();
         private readonly string className;
 
+        /// <summary>Off Android there is no Java VM: as in Unity, the bridge throws.</summary>
         public AndroidJavaObject(string className, params object[] args)
         {
+            if (Application.platform != RuntimePlatform.Android)
+            {
+                throw new Exception("JNI: no Java VM on " + Application.platform);
+            }
             this.className = className;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): Application (paths from StandInSettings and the build
+// Stand-in for the Unity engine (UnityEngine): Application (platform and paths from StandInSettings and the build
 // output, Quit as a flag the host reads, a blank screenshot), SystemInfo's device id, PlayerPrefs in a
 // JSON file of the data folder, Debug to standard error, and JsonUtility handing on to Newtonsoft.Json.
 using System;
@@ -17,6 +17,12 @@ namespace UnityEngine
         public static bool QuitRequested;
 
         public static bool runInBackground { get; set; }
+
+        /// <summary>StandInSettings.Platform: Android unless a test says otherwise.</summary>
+        public static RuntimePlatform platform
+        {
+            get { return StandInSettings.Platform; }
+        }
 
         /// <summary>The device's storage: StandInSettings.DataPath (created on first use).</summary>
         public static string persistentDataPath
@@ -60,6 +66,19 @@ namespace UnityEngine
                 new ImageWriter().WritePng(pixels, width, height, ColorComponents.RedGreenBlueAlpha, stream);
             }
         }
+    }
+
+    /// <summary>Unity's values of the platforms a run may name.</summary>
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16
     }
 
     public static class SystemInfo
