@@ -60,10 +60,10 @@ public class NotificationManager : Singleton<NotificationManager>
     private void Start()
     {
         notificationAnimator = GetComponent<Animator>();
-        // The coroutine only starts yielding after its first step, and that step never reaches the
-        // timer yield, so creating the timer on the next line is still in time.
-        StartCoroutine(DequeueNotification());
+        // The timer is made first: a notification queued before Start reaches the timer yield in
+        // the coroutine's first step.
         notificationTimer = new WaitForSeconds(displayTime);
+        StartCoroutine(DequeueNotification());
 
         noInternetNotification = new Notification { Type = NotificationTypes.NoInternet, Content = "NO INTERNET CONNECTION"};
     }
@@ -229,7 +229,9 @@ public class NotificationManager : Singleton<NotificationManager>
 
                     DeployNotification();
                     yield return notificationTimer;
-                    DismissNotification();
+                    // A connection lost meanwhile shows its banner until the connection resumes.
+                    if (!holdNotification)
+                        DismissNotification();
                 }
             }
             yield return null;
