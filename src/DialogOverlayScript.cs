@@ -20,6 +20,8 @@ public class DialogOverlayScript : MonoBehaviour
         // only after finishing.
         DialogOverlayCanvas.enabled = true;
 
+        // An earlier fade-out still running would disable the canvas when it ends.
+        StopAllCoroutines();
         StartCoroutine(LerpOverlay(0.95f));     // overlay is 95% blocky
     }
 
@@ -30,8 +32,8 @@ public class DialogOverlayScript : MonoBehaviour
 
     /// <summary>
     /// Each frame lerps from the current colour, so t acts as a step fraction and the alpha
-    /// approaches the target without being forced to hit it exactly. Overlapping fades are not
-    /// stopped and will fight over the colour.
+    /// approaches the target without being forced to hit it exactly. A fade-in stops an earlier
+    /// fade; a fade-out started during a fade-in is not stopped and fights it over the colour.
     /// </summary>
     IEnumerator LerpOverlay(float targetAlpha)
     {
