@@ -238,12 +238,12 @@ public class PanelScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Animation event at the end of the slide-out: CleanUp runs before the transition flag is
-    /// read, which resets isClosingBeforeRedirect first.
+    /// Animation event at the end of the slide-out: the transition flag is read before CleanUp
+    /// resets isClosingBeforeRedirect.
     /// </summary>
     protected virtual void PanelOutScreenEvent()
     {
-        HidePanel();
         UpdateTransitionStateOnClose();
+        HidePanel();
     }
 }
