@@ -24,7 +24,7 @@ public class TutorialPanel : PanelScript
     private Animator tutorialAnimator;
 
     private LayoutElement cachedLayoutElement;
-    private Rect cachedRect;
+    private RectTransform cachedRect;
     private string tempString;
     private char[] charArray;
     private int index;
@@ -52,9 +52,9 @@ public class TutorialPanel : PanelScript
     {
         base.Awake();
         cachedLayoutElement = Bubble.GetComponent<LayoutElement>();
-        // Bubble text size is read once at Awake. The bubble's minimum height is later set from
-        // this cached rect.
-        cachedRect = Bubble.GetChild(0).GetComponent<RectTransform>().rect;
+        // The bubble text's transform is cached at Awake; the bubble's minimum height is later set
+        // from its current rect.
+        cachedRect = Bubble.GetChild(0).GetComponent<RectTransform>();
     }
 
     void StartContentAnimations()
@@ -236,7 +236,7 @@ public class TutorialPanel : PanelScript
         // Waits one frame so the layout can rebuild with the new text before the height is
         // applied.
         yield return null;
-        cachedLayoutElement.minHeight = cachedRect.height;
+        cachedLayoutElement.minHeight = cachedRect.rect.height;
     }
 
     public void StartTutorial()
