@@ -30,9 +30,8 @@ public class InvitationScript : GameButton<GameInfo> {
         // gone.
         InvokeRepeating("UpdateTime", 0f, 60f);
         opponentScript.ItemInfo = ProfileManager.Instance.GetProfile(ItemInfo.OpponentId, "OPPONENT", true);
-        // This first value uses the last round time stamp, while later repeated refreshes in
-        // UpdateTime use the creation time.
-        invitationTime.SetText(ItemInfo.LastRoundTimeStamp.Ago());
+        // This first value uses the creation time, as the repeated refreshes in UpdateTime do.
+        invitationTime.SetText(ItemInfo.CreationTime.Ago());
         languageFlag.SetSprite(SpriteDpiManager.GetSpriteByName("Icon-Language-{0}", ItemInfo.Language.Stringify(false)), true);
     }
     #endregion SET UI
