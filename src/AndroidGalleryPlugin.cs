@@ -20,6 +20,10 @@ public class AndroidGalleryPlugin : Singleton<AndroidGalleryPlugin>
     protected override void OnDestroy()
     {
         base.OnDestroy();
+        if (this.pluginInstance != null)
+        {
+            this.pluginInstance.Dispose();
+        }
         if (this.pluginClass != null)
         {
             this.pluginClass.Dispose();

@@ -28,6 +28,10 @@ public abstract class AndroidNativePluginBase : MonoBehaviour
 
     protected void OnDestroy()
     {
+        if (pluginInstance != null)
+        {
+            pluginInstance.Dispose();
+        }
         if (pluginClass != null)
         {
             pluginClass.Dispose();
