@@ -68,16 +68,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Unity's values of the platforms a run may name.</summary>
+    /// <summary>The platforms that the game and its tests name, with Unity's values.</summary>
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
         Android = 11,
-        LinuxPlayer = 13,
         LinuxEditor = 16
     }
 
