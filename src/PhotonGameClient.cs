@@ -183,9 +183,9 @@ public class PhotonGameClient : LoadBalancingClient
             case 228:
                 break;
 
-            // Every other code goes out as a custom event, which needs a current room.
+            // Every other code goes out as a custom event, with no room name outside a room.
             default: // either custom event or null
-                OnPhotonEvent(new PhotonCustomEventArgs(photonEvent, this.CurrentRoom.Name, isOwnEvent));
+                OnPhotonEvent(new PhotonCustomEventArgs(photonEvent, this.CurrentRoom == null ? null : this.CurrentRoom.Name, isOwnEvent));
                 break;
         }
     }
@@ -344,9 +344,8 @@ public class PhotonGameClient : LoadBalancingClient
     /// </summary>
     public bool ClearSpecificEventsCache(byte evCode, object filter = null, int[] senderActors = null, bool forwardToWebhook = false)
     {
-        // This changes the object returned by RaiseEventOptions.Default instead of building a new
-        // one.
-        RaiseEventOptions options = RaiseEventOptions.Default;
+        // A new object, so the shared RaiseEventOptions.Default keeps its values.
+        RaiseEventOptions options = new RaiseEventOptions();
         options.CachingOption = EventCaching.RemoveFromRoomCache;
         options.TargetActors = senderActors;
         options.Flags = new WebFlags(0);

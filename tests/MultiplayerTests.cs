@@ -284,6 +284,22 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         UnityEngine.Object.Destroy(go);
     }
 
+    [Fact]
+    public void TheGameClientPassesOnAnEventOutsideARoomAndClearingACachedEventKeepsTheDefaultOptions()
+    {
+        // An event that the server sends outside a room, such as a refreshed token on the master server.
+        var client = new PhotonGameClient();
+        PhotonEventArgs passed = null;
+        client.PhotonEvent += (sender, e) => passed = e;
+        client.OnEvent(new ExitGames.Client.Photon.EventData { Code = 223 });
+        Assert.Equal(223, passed.EventCode);
+        Assert.False(passed.IsCustomEvent);
+
+        client.ClearSpecificEventsCache((byte)CustomEventCodes.EndOfTurn, null, new[] { 2 });
+        Assert.Equal(ExitGames.Client.Photon.LoadBalancing.EventCaching.DoNotCache, ExitGames.Client.Photon.LoadBalancing.RaiseEventOptions.Default.CachingOption);
+        Assert.Null(ExitGames.Client.Photon.LoadBalancing.RaiseEventOptions.Default.TargetActors);
+    }
+
     /// <summary>From the game with b, a challenges b (b's profile, CHALLENGE, YES) and starts the challenge game.</summary>
     private static void Challenge(Player a, Player b)
     {
