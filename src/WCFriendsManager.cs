@@ -274,6 +274,9 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
                 }
             }
 
+            // A duplicate id makes the count larger with no id missing: nothing is left to remove.
+            if (removedFriends.Count == 0) break;
+
             //now we've got a list of errors, remove them from local
             for(int i = 0;i < removedFriends.Count;i++)
             {
@@ -310,7 +313,11 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
             SetFriendsTopText();
 
             Singleton<UIManager>.Instance.DismissOverlayLoader();
-        }, OnPlayFabError);
+        }, e =>
+        {
+            Singleton<UIManager>.Instance.DismissOverlayLoader();
+            OnPlayFabError(e);
+        });
     }
 
     /// <summary>
@@ -329,9 +336,12 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
         {
             SoldaRoProfile profile = Singleton<ProfileManager>.Instance.GetProfile(playerId, "OPPONENT");
 
-            // Adds without a Contains check. The periodic refresh skips ids already present.
-            SoldaRoFriendsList.Add(playerId);
-            friendsListView.AddItem(profile);
+            // A periodic refresh may have added the id already; it is not added twice.
+            if (!SoldaRoFriendsList.Contains(playerId))
+            {
+                SoldaRoFriendsList.Add(playerId);
+                friendsListView.AddItem(profile);
+            }
 
             if(!callback.IsNull())
             {
@@ -350,7 +360,11 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
             SetFriendsTopText();
             
             Singleton<UIManager>.Instance.DismissOverlayLoader();
-        }, OnPlayFabError);
+        }, e =>
+        {
+            Singleton<UIManager>.Instance.DismissOverlayLoader();
+            OnPlayFabError(e);
+        });
     }
 
     private void SetFriendsTopText()
@@ -380,7 +394,7 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
 
         // The limit is put straight into the Graph query and caps how many friend ids one call
         // returns.
-        FB.API("/me?fields=friends.limit(" + limit + ").fields(id)", HttpMethod.GET, OnFriendsList);
+        FB.API("/me?fields=friends.limit(" + limit + ").fields(id,first_name)", HttpMethod.GET, OnFriendsList);
     }
 
     private void OnFriendsList(IGraphResult result)

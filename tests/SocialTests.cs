@@ -1,5 +1,6 @@
 // Friends, avatars, linked accounts and sharing (jobs 9 other players, 10, 11, 12, 23): hosts signed up on one server.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -8,7 +9,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PlayFab;
+using PlayFab.ClientModels;
 using StbImageWriteSharp;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SocialTests : IDisposable
@@ -121,6 +126,80 @@ public class SocialTests : IDisposable
         string after = Run(bob, new[] { "wait 4", "click Friends", "wait 1", "show" });
         Assert.Contains("NO FRIENDS FOUND!", after);
         Assert.DoesNotContain("FriendRow", after);
+    }
+
+    [Fact]
+    public void AFriendIsListedOnceWhenTheRefreshComesFirstAndAFailedAddDismissesTheLoader()
+    {
+        // The friends manager in this process, with the loader it shows and its list's rows.
+        StandInSettings.ServerUrl = server.Url;
+        var scene = new GameObject("FriendsScene");
+        scene.SetActive(false);
+        scene.AddComponent<GameManager>();
+        UIManager ui = scene.AddComponent<UIManager>();
+        SceneKit.Set(ui, "startGameButton", SceneKit.Node("StartGameButton", scene, typeof(Button)).GetComponent<Button>());
+        GameObject overlay = SceneKit.Node("OverlayLoader", scene, typeof(Canvas), typeof(OverlayScript));
+        SceneKit.Node("MessageText", overlay, typeof(Text));
+        SceneKit.Set(ui, "overlayLoader", overlay.GetComponent<OverlayScript>());
+        scene.AddComponent<PoolManager>();
+        scene.AddComponent<ProfileManager>();
+        GameObject row = SceneKit.Node("FriendRow", (Transform)null, typeof(ListItem));
+        row.SetActive(false);
+        FriendsListView view = SceneKit.Node("FriendsListView", scene, typeof(FriendsListView)).GetComponent<FriendsListView>();
+        SceneKit.Set(view, "itemPrefab", row);
+        WCFriendsManager friends = scene.AddComponent<WCFriendsManager>();
+        SceneKit.Set(friends, "friendsListView", view);
+        scene.SetActive(true);
+        try
+        {
+            string bob = null, alice = null;
+            foreach (string name in new[] { "fbob", "falice" })
+            {
+                PlayFabClientAPI.RegisterPlayFabUser(new RegisterPlayFabUserRequest { TitleId = "x", Username = name, Email = name + "@example.com", Password = "secret1" },
+                    r => { if (bob == null) bob = r.PlayFabId; else alice = r.PlayFabId; }, e => Assert.Fail(e.ErrorMessage));
+                Pump(() => (name == "fbob" ? bob : alice) != null);
+            }
+            friends.SoldaRoFriendsList = new List<string>();
+
+            // Alice adds bob, and the periodic refresh lists him before the add's answer: one row.
+            Invoke(friends, "AddFriend", bob, null);
+            Invoke(friends, "OnFriendsList", new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob, TitleDisplayName = "fbob" } } });
+            Pump(() => !overlay.GetComponent<OverlayScript>().Deployed);
+            Assert.Equal(new[] { bob }, friends.SoldaRoFriendsList);
+            Assert.Single(view.ItemsCollection);
+
+            // Adding him again (as from a profile shown before another device added him) fails: the loader goes.
+            Invoke(friends, "AddFriend", bob, null);
+            Pump(() => !overlay.GetComponent<OverlayScript>().Deployed);
+            Assert.False(overlay.GetComponent<OverlayScript>().Deployed);
+
+            // A list holding an id twice is checked against the server's list and the check ends.
+            friends.SoldaRoFriendsList.Add(bob);
+            Assert.True(Task.Run(() => Invoke(friends, "OnFriendsList", new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob } } })).Wait(10000));
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(scene);
+            EngineLoop.Frame(Program.FrameTime);
+        }
+    }
+
+    /// <summary>Calls the game's internal method as its own callers do.</summary>
+    private static void Invoke(object target, string method, params object[] args)
+    {
+        target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Single(m => m.Name == method && m.GetParameters().Length == args.Length && (args[0] == null || m.GetParameters()[0].ParameterType == args[0].GetType()))
+            .Invoke(target, args);
+    }
+
+    /// <summary>Runs frames (about 10 s at most) until done.</summary>
+    private static void Pump(Func<bool> done)
+    {
+        for (int i = 0; i < 300 && !done(); i++)
+        {
+            EngineLoop.Frame(Program.FrameTime);
+            Thread.Sleep(30);
+        }
     }
 
     [Fact]
