@@ -518,7 +518,7 @@ public class
 				GameInfo gameInfo = GamesListManager.GetGame (gameId);
 				if (gameInfo.IsNull ()) {
 					Debug.LogErrorFormat ("Game {0} not found.", gameId);
-					return;
+					continue;
 				}
 				// This stays true only when no event in the batch came from the local actor. It is
 				// then passed on as the notify flag. Events from the local player mean they were

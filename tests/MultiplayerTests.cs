@@ -300,6 +300,24 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         Assert.Null(ExitGames.Client.Photon.LoadBalancing.RaiseEventOptions.Default.TargetActors);
     }
 
+    [Fact]
+    public void APollUpdateNamingAGameNoLongerListedStillUpdatesTheGamesAfterIt()
+    {
+        var kept = new GameInfo(2) { Id = "kept-En-Random", GameType = GameTypes.Random };
+        GamesListManager.GamesList = new Dictionary<string, GameInfo> { { kept.Id, kept } };
+        DataManager data = new UnityEngine.GameObject("DataManager").AddComponent<DataManager>();
+        var updated = new Dictionary<string, object>
+        {
+            { "deleted-En-Random", new Dictionary<string, object> { { "s", (int)GameStates.Playing } } },
+            { kept.Id, new Dictionary<string, object> { { "s", (int)GameStates.Playing } } }
+        };
+        typeof(DataManager).GetMethod("OnPolledData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(data, new object[] { new Dictionary<string, object> { { "u", updated } }, true });
+        UnityEngine.Object.Destroy(data.gameObject);
+        GamesListManager.GamesList = new Dictionary<string, GameInfo>();
+        Assert.Equal(GameStates.Playing, kept.State);
+    }
+
     /// <summary>From the game with b, a challenges b (b's profile, CHALLENGE, YES) and starts the challenge game.</summary>
     private static void Challenge(Player a, Player b)
     {
