@@ -128,6 +128,7 @@ public class
 					}
 					else if (!PhotonManager.Instance.CreateRandomRoom (GameManager.Instance.CurrentGameLanguage)) {
 						Debug.LogErrorFormat ("Error Creating Random Room for Language {0}", GameManager.Instance.CurrentGameLanguage.Stringify ());
+						UIManager.Instance.DismissOverlayLoader ();
 					}
 					else
 						// ReSharper disable once InconsistentNaming
@@ -223,6 +224,7 @@ public class
 				}
 				else if (!PhotonManager.Instance.CreateRandomRoom (GameManager.Instance.CurrentGameLanguage)) {
 					Debug.LogErrorFormat ("Error Creating Random Room for Language {0}", GameManager.Instance.CurrentGameLanguage.Stringify ());
+					UIManager.Instance.DismissOverlayLoader ();
 				}
 				else
 					// ReSharper disable once InconsistentNaming
@@ -934,7 +936,7 @@ public class
 		Dictionary<string, object> paramDictionary = new Dictionary<string, object> (1);
 		paramDictionary.Add ("l", language);
 		// The matchmaking loader is shown before the request, and it stays up until a reply joins
-		// or creates a room.
+		// or creates a room, or fails to create one.
 		UIManager.Instance.DisplayOverlayLoader ("MATCHMAKING...");
 		if (useWebRPC)
 			PhotonManager.Instance.WebRpc ("findMatch", paramDictionary);
