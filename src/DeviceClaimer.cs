@@ -38,7 +38,7 @@ public class DeviceClaimer : MonoBehaviour
             loginWithDeviceRequest.downloadHandler = new DownloadHandlerBuffer();
             loginWithDeviceRequest.SetRequestHeader("Content-Type", "application/json");
             yield return loginWithDeviceRequest.Send();
-            if (loginWithDeviceRequest.isError)
+            if (loginWithDeviceRequest.isError || loginWithDeviceRequest.responseCode >= 400)
             {
                 Debug.LogErrorFormat("DeviceClaimer: error {0}", loginWithDeviceRequest.error);
                 HandleError(loginWithDeviceRequest.downloadHandler.text);
@@ -77,7 +77,7 @@ public class DeviceClaimer : MonoBehaviour
             unlinkDeviceRequest.SetRequestHeader("X-Authentication", sessionTicket);
             unlinkDeviceRequest.SetRequestHeader("Content-Type", "application/json");
             yield return unlinkDeviceRequest.Send();
-            if (unlinkDeviceRequest.isError)
+            if (unlinkDeviceRequest.isError || unlinkDeviceRequest.responseCode >= 400)
             {
                 Debug.LogErrorFormat("DeviceClaimer: error {0}", unlinkDeviceRequest.error);
                 HandleError(unlinkDeviceRequest.downloadHandler.text);
@@ -95,6 +95,11 @@ public class DeviceClaimer : MonoBehaviour
     {
         // The error body is read as a PlayFabError JSON object.
         PlayFabError errorResponse = JsonUtility.FromJson<PlayFabError>(response);
+        // A transport failure has no body, and its error was logged already.
+        if (errorResponse == null)
+        {
+            return;
+        }
         Debug.LogErrorFormat(
             "DeviceClaimer: error {0} message {1} details {2}",
             errorResponse.Error.Stringify(),
