@@ -119,11 +119,12 @@ public class MonitorClient : MonoBehaviour
     }
 
     /// <summary>
-    /// Errors from both login and token calls end here and are dropped, so a failed step leaves the
+    /// Errors from both login and token calls end here and are logged; a failed step leaves the
     /// monitor unconnected.
     /// </summary>
     private void errorCallback(PlayFabError error)
     {
+        Debug.LogError(error.GenerateErrorReport());
     }
 
     void onLoginCallback(LoginResult result)
