@@ -130,6 +130,7 @@ public class PhotonManager : Singleton<PhotonManager>
     {
         PhotonClient.PhotonEvent -= PhotonClient_PhotonEvent;
         PhotonClient.PhotonOperationResponse -= PhotonClient_PhotonOperationResponse;
+        PhotonClient.OnStateChangeAction -= PhotonClient_StateChanged;
     }
     void Update()
     {
@@ -342,7 +343,7 @@ public class PhotonManager : Singleton<PhotonManager>
             if (eventArgs.IsOwnEvent)
                 Debug.LogFormat("Receiving own event: {0} actor: {1} data: {2}", eventCode.Stringify(), eventArgs.ActorNr, eventArgs.CustomEventData.Stringify());
             else if (eventArgs.ActorNr == 0)
-                Debug.LogWarningFormat("Receiving room global cache event: {0} actor: {0} data: {1}", eventCode.Stringify(), eventArgs.CustomEventData.Stringify());
+                Debug.LogWarningFormat("Receiving room global cache event: {0} actor: {1} data: {2}", eventCode.Stringify(), eventArgs.ActorNr, eventArgs.CustomEventData.Stringify());
         }
 
         Hashtable parameters = eventArgs.CustomEventData as Hashtable;
@@ -1083,7 +1084,7 @@ public class PhotonManager : Singleton<PhotonManager>
         catch (Exception e)
         {
             Debug.LogException(e);
-            Debug.LogErrorFormat("{2} in {0} WebRPC, data={1}", name, data.Stringify(), e.GetType());
+            Debug.LogErrorFormat("{2} in {0} WebRPC, data={1}", webRpcName, data.Stringify(), e.GetType());
         }
         return false;
     }
