@@ -255,8 +255,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
         Assert.Equal(1, game.RoundNumber);
         Assert.True(game.AddPendingEvent(CustomEventCodes.EndOfRound, 1));
         // Undoing it takes the move back and returns to round 0, where the local player plays again.
-        Assert.True((bool)typeof(GameInfo).GetMethod("RevertEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(game, new object[] { CustomEventCodes.EndOfRound, 1 }));
+        Assert.True(game.RevertEvent(CustomEventCodes.EndOfRound, 1));
         Assert.Equal(0, game.RoundNumber);
         Assert.Null(game.GetRound(0).PlayerMove);
         Assert.Equal(dealt, game.LastRoundTimeStamp);

@@ -162,34 +162,26 @@ public class SocialTests : IDisposable
             friends.SoldaRoFriendsList = new List<string>();
 
             // Alice adds bob, and the periodic refresh lists him before the add's answer: one row.
-            Invoke(friends, "AddFriend", bob, null);
-            Invoke(friends, "OnFriendsList", new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob, TitleDisplayName = "fbob" } } });
+            friends.AddFriend(bob);
+            friends.OnFriendsList(new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob, TitleDisplayName = "fbob" } } });
             Pump(() => !overlay.GetComponent<OverlayScript>().Deployed);
             Assert.Equal(new[] { bob }, friends.SoldaRoFriendsList);
             Assert.Single(view.ItemsCollection);
 
             // Adding him again (as from a profile shown before another device added him) fails: the loader goes.
-            Invoke(friends, "AddFriend", bob, null);
+            friends.AddFriend(bob);
             Pump(() => !overlay.GetComponent<OverlayScript>().Deployed);
             Assert.False(overlay.GetComponent<OverlayScript>().Deployed);
 
             // A list holding an id twice is checked against the server's list and the check ends.
             friends.SoldaRoFriendsList.Add(bob);
-            Assert.True(Task.Run(() => Invoke(friends, "OnFriendsList", new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob } } })).Wait(10000));
+            Assert.True(Task.Run(() => friends.OnFriendsList(new GetFriendsListResult { Friends = new List<FriendInfo> { new FriendInfo { FriendPlayFabId = bob } } })).Wait(10000));
         }
         finally
         {
             UnityEngine.Object.Destroy(scene);
             EngineLoop.Frame(Program.FrameTime);
         }
-    }
-
-    /// <summary>Calls the game's internal method as its own callers do.</summary>
-    private static void Invoke(object target, string method, params object[] args)
-    {
-        target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Single(m => m.Name == method && m.GetParameters().Length == args.Length && (args[0] == null || m.GetParameters()[0].ParameterType == args[0].GetType()))
-            .Invoke(target, args);
     }
 
     /// <summary>Runs frames (about 10 s at most) until done.</summary>
