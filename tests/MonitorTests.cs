@@ -36,7 +36,7 @@ public class MonitorTests : IDisposable
         await signingUp;
         var monitor = new HostProcess { Options = new[] { "--monitor", "--monitor-email", "monitor@mail.example", "--monitor-password", "secret123" } };
 
-        Task<string> game = Task.Run(() => player.Run(server.Url, "wait 3", "click Random", "wait 2", "click StartGameButton", "wait 22", "show"));
+        Task<string> game = Task.Run(() => player.Run(server.Url, "wait 4", "click Random", "wait 2", "click StartGameButton", "wait 22", "show"));
         string[] views = monitor.Run(server.Url, "wait 14", "show", "click LobbyItem(Clone)", "wait 2", "show", "click ActionButton", "wait 2", "show")
             .Split("panel: MonitorUI");
 
