@@ -1,5 +1,5 @@
 using UnityEngine;
-using Firebase.Dynamic_Links;
+using Firebase.DynamicLinks;
 
 public class DynamicLinksHandler : MonoBehaviour
 {

@@ -1,8 +1,8 @@
-// Stand-in for Firebase Dynamic Links (Firebase.Dynamic_Links): no link ever arrives on this device,
+// Stand-in for Firebase Dynamic Links (Firebase.DynamicLinks): no link ever arrives on this device,
 // so the event never fires.
 using System;
 
-namespace Firebase.Dynamic_Links
+namespace Firebase.DynamicLinks
 {
     public class ReceivedDynamicLink
     {
