@@ -6,5 +6,5 @@ public class DynamicLinksHandler : MonoBehaviour
     /// <summary>
     /// Shared app link, read without needing an instance of this component.
     /// </summary>
-    public static string GetAppLink = "https://links.example/app";
+    public static string AppLink = "https://links.example/app";
 }

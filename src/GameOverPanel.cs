@@ -142,11 +142,11 @@ public class GameOverPanel : PanelScript {
         string text = string.Empty;
 
         if(currentEndedGame.Won)
-            text = string.Format("I've just beat {0} in a SOLDARO game! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.GetAppLink);
+            text = string.Format("I've just beat {0} in a SOLDARO game! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.AppLink);
         else if (currentEndedGame.Lost)
-            text = string.Format("I've just lost a SOLDARO game against {0}! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.GetAppLink);
+            text = string.Format("I've just lost a SOLDARO game against {0}! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.AppLink);
         else if (currentEndedGame.Draw)
-            text = string.Format("I've just tied a SOLDARO game against {0}! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.GetAppLink);
+            text = string.Format("I've just tied a SOLDARO game against {0}! Play now. {1}", currentEndedGame.OpponentName, DynamicLinksHandler.AppLink);
         else
             Debug.LogErrorFormat("Unexpected State on GameOver for Game:{0}", currentEndedGame);
 

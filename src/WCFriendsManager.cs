@@ -678,6 +678,6 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
 
     public void InviteMoreFriends()
     {
-        Singleton<AndroidSharePlugin>.Instance.ShareText("Invite Friends", string.Format("Join me and play SOLDARO! {0}", DynamicLinksHandler.GetAppLink));
+        Singleton<AndroidSharePlugin>.Instance.ShareText("Invite Friends", string.Format("Join me and play SOLDARO! {0}", DynamicLinksHandler.AppLink));
     }
 }
