@@ -100,10 +100,10 @@ public class MonitorClient : MonoBehaviour
                 monitroUi.UpdateLobbyStats((e as PhotonLobbyStatsEventArgs).LobbyStatistics);
                 break;
             case EventCode.GameList:
-                monitroUi.UpdateLobbiesList((e as PhotonGameListEventArgs).RoomsList);
+                monitroUi.UpdateRoomsList((e as PhotonGameListEventArgs).RoomsList);
                 break;
             case EventCode.GameListUpdate:
-                monitroUi.UpdateLobbiesList((e as PhotonGameListUpdateEventArgs).RoomsList);
+                monitroUi.UpdateRoomsList((e as PhotonGameListUpdateEventArgs).RoomsList);
                 break;
         }
     }

@@ -25,9 +25,9 @@ public class MonitorUI : MonoBehaviour
         lobbiesListView.UpdateLobbiesList(lobbyStats);
     }
 
-    public void UpdateLobbiesList(Dictionary<string,PhotonRoomInfo> gameList)
+    public void UpdateRoomsList(Dictionary<string,PhotonRoomInfo> roomsList)
     {
-        roomsListView.UpdateRoomsList(gameList);
+        roomsListView.UpdateRoomsList(roomsList);
     }
 
 
