@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -108,15 +107,13 @@ public class UIManager : Singleton<UIManager>
 		Input.multiTouchEnabled = false;
 		eventSystem = EventSystem.current;
 		wordukensManager = Singleton<WordukensManager>.Instance;
-		ExtensionMethods.SetOnClick(startGameButton, new UnityAction(Singleton<GameManager>.Instance.OnClickProceed));
+		startGameButton.SetOnClick(Singleton<GameManager>.Instance.OnClickProceed);
 	}
 
 	private void initBackground()
 	{
-		GameObject obj = background;
-		ExtensionMethods.SetActiveSafe(obj, true);
-		GameObject obj2 = movingBackground;
-		ExtensionMethods.SetActiveSafe(obj2, true);
+		background.SetActiveSafe(true);
+		movingBackground.SetActiveSafe(true);
 	}
 
 	private IEnumerator initApplicationChrome()
@@ -170,24 +167,20 @@ public class UIManager : Singleton<UIManager>
 		// it, every later transition, dialog and back press is refused.
 		if (IsTransitioning)
 		{
-			Debug.LogWarningFormat("Can't open panel. Other panels are still transitioning. panel:{0} | previous:{1} | toppanel:{2} | toppanel's previous:{3}", new object[4]
-			{
+			Debug.LogWarningFormat("Can't open panel. Other panels are still transitioning. panel:{0} | previous:{1} | toppanel:{2} | toppanel's previous:{3}",
 				panel.Stringify(),
 				previous.Stringify(),
 				topPanel.Stringify(),
-				topPanel.Previous.Stringify()
-			});
+				topPanel.Previous.Stringify());
 			return;
 		}
 		if (topPanel == panel)
 		{
-			Debug.LogWarningFormat("Panel already open. panel:{0} | previous:{1} | toppanel:{2} | toppanel's previous:{3}", new object[4]
-			{
+			Debug.LogWarningFormat("Panel already open. panel:{0} | previous:{1} | toppanel:{2} | toppanel's previous:{3}",
 				panel.Stringify(),
 				previous.Stringify(),
 				topPanel.Stringify(),
-				topPanel.Previous.Stringify()
-			});
+				topPanel.Previous.Stringify());
 			return;
 		}
 		// When a dialog is on top and dismissDialog is set, the dialog is skipped unless the panel
@@ -285,7 +278,7 @@ public class UIManager : Singleton<UIManager>
 		// The splash is opened directly, not through TransitionToPanel, because no topPanel exists
 		// yet to close.
 		PanelScript.CalculateAnimatorTriggers();
-		ExtensionMethods.SetActiveSafe(splashScreenPanel.gameObject, true);
+		splashScreenPanel.gameObject.SetActiveSafe(true);
 		destinationPanel = splashScreenPanel;
 		splashScreenPanel.Open();
 		topPanel = splashScreenPanel;
@@ -332,23 +325,19 @@ public class UIManager : Singleton<UIManager>
 	{
 		if (IsTransitioning)
 		{
-			Debug.LogWarningFormat("Can't open dialogPanel ({0}). Other panels are still transitioning. toppanel:{1} | toppanel's previous:{2}", new object[3]
-			{
+			Debug.LogWarningFormat("Can't open dialogPanel ({0}). Other panels are still transitioning. toppanel:{1} | toppanel's previous:{2}",
 				type.Stringify(),
 				topPanel.Stringify(),
-				topPanel.Previous.Stringify()
-			});
+				topPanel.Previous.Stringify());
 			return;
 		}
 		// Only one dialog at a time. A second request is dropped, not queued.
 		if (topPanel.isOverlay)
 		{
-			Debug.LogWarningFormat("Can't open dialogPanel ({0}). Another dialog panel is already open. toppanel:{1} | toppanel's previous:{2}", new object[3]
-			{
+			Debug.LogWarningFormat("Can't open dialogPanel ({0}). Another dialog panel is already open. toppanel:{1} | toppanel's previous:{2}",
 				type.Stringify(),
 				topPanel.Stringify(),
-				topPanel.Previous.Stringify()
-			});
+				topPanel.Previous.Stringify());
 			return;
 		}
 		// The order is fixed. Previous is set before Open, and topPanel is set before
@@ -478,7 +467,7 @@ public class UIManager : Singleton<UIManager>
 		for (int j = 0; j < panelsToOpen.Length; j++)
 		{
 			yield return null;
-			ExtensionMethods.SetActiveSafe(panelsToOpen[j].gameObject, true);
+			panelsToOpen[j].gameObject.SetActiveSafe(true);
 			timer -= Time.deltaTime;
 		}
 		// This guarantees the splash stays up for at least defaultSplashScreenDelay in total.
@@ -502,7 +491,7 @@ public class UIManager : Singleton<UIManager>
 			// offline, the menu still opens.
 			if (InternetWatchdog.IsConnectedToInternet && !PlayFabLogic.IsLoggedIn)
 			{
-				Debug.LogErrorFormat("Internet=true isLoggedIn=false cachedPlayerId={0}", new object[1] { PlayFabLogic.CachedPlayFabId });
+				Debug.LogErrorFormat("Internet=true isLoggedIn=false cachedPlayerId={0}", PlayFabLogic.CachedPlayFabId);
 				OpenAuthPanel();
 			}
 			else
