@@ -180,10 +180,9 @@ public class GameManager : Singleton<GameManager>
 		if (!gameInfo.Id.EndsWith(gameInfo.GameType.Stringify()))
 		{
 			Debug.LogErrorFormat("GameType {0} mismatch gameId {1}, currentGameType {2}", gameInfo.GameType.Stringify(), gameInfo.Id, CurrentGameType.Stringify());
-			string[] array = gameInfo.Id.Split('-');
-			string value = array[array.Length - 1];
-			GameTypes gameType = (GameTypes)Enum.Parse(typeof(GameTypes), value);
-			gameInfo.GameType = gameType;
+			string[] idParts = gameInfo.Id.Split('-');
+			string typeSuffix = idParts[idParts.Length - 1];
+			gameInfo.GameType = (GameTypes)Enum.Parse(typeof(GameTypes), typeSuffix);
 		}
 		CurrentGameType = gameInfo.GameType;
 		SetGameLanguage(gameInfo.Language);
@@ -700,8 +699,7 @@ public class GameManager : Singleton<GameManager>
 		// 1 gives bot turn 3.
 		moveInfo.TurnNumber = turnNumber + 2;
 		moveInfo.PlayerNumber = 2;
-		MoveInfo newMove = moveInfo;
-		CurrentGame_OnOpponentMove(newMove);
+		CurrentGame_OnOpponentMove(moveInfo);
 	}
 
 	public void CurrentGame_OnOpponentMove(MoveInfo newMove)
