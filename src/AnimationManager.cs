@@ -541,7 +541,7 @@ public class AnimationManager : Singleton<AnimationManager> {
     private void playCheer(bool addMultiplier)
     {
         // Random.Range with integers excludes the upper bound, so this gives 1, 2 or 3.
-        CheerTypes type = (CheerTypes)((byte)UnityEngine.Random.Range(1, 4));
+        CheerTypes type = (CheerTypes)UnityEngine.Random.Range(1, 4);
         cheerAnimations.PlayAnimation(type, addMultiplier);
     }
 

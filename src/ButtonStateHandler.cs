@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// Switches its Button between usable and unusable, fading artwork and labels to half alpha or
 /// applying a greyscale material.
 /// </summary>
-[DisallowMultipleComponentAttribute]
+[DisallowMultipleComponent]
 [RequireComponentAttribute(typeof(Button))]
 public class ButtonStateHandler : MonoBehaviour
 {

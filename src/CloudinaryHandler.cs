@@ -65,7 +65,7 @@ public class CloudinaryHandler
 		using (var cloudinaryUploadRequest = new UnityWebRequest(this.GetCloudinaryUploadUrl(), "POST"))
 		{
 			var bodyRaw = Encoding.UTF8.GetBytes(uploadRequestData);
-			cloudinaryUploadRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bodyRaw);
+			cloudinaryUploadRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
 			cloudinaryUploadRequest.downloadHandler = new DownloadHandlerBuffer();
 			cloudinaryUploadRequest.SetRequestHeader("Content-Type", "application/json");
 
@@ -103,7 +103,7 @@ public class CloudinaryHandler
 		using (var cloudinaryDeleteRequest = new UnityWebRequest(this.GetCloudinaryDeleteUrl(), "POST"))
 		{
 			var bodyRaw = Encoding.UTF8.GetBytes(deleteRequestData);
-			cloudinaryDeleteRequest.uploadHandler = (UploadHandler) new UploadHandlerRaw(bodyRaw);
+			cloudinaryDeleteRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
 			cloudinaryDeleteRequest.downloadHandler = new DownloadHandlerBuffer();
 			cloudinaryDeleteRequest.SetRequestHeader("Content-Type", "application/json");
 

@@ -90,7 +90,7 @@ public class GameRoundInfo : ObservableInfo
             ChangedTiles = gs.ToTileInfoArray();
             if (RoundNumber == 0)
             {
-                GridSnapshot = (gs as IDictionary<string, object>).ToTileInfoArray();
+                GridSnapshot = gs.ToTileInfoArray();
             }
             else
             {

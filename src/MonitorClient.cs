@@ -70,7 +70,7 @@ public class MonitorClient : MonoBehaviour
     private void PhotonClient_PhotonOperationResponse(object sender, PhotonOperationResponseArgs e)
     {
         // Failed operations are ignored, so the UI stays on its current view.
-        if (e.ReturnCode == (short)ErrorCode.Ok)
+        if (e.ReturnCode == ErrorCode.Ok)
         {
             switch (e.OpCode)
             {

@@ -36,7 +36,7 @@ public class MonitorUI : MonoBehaviour
         lobbiesListView.gameObject.SetActiveSafe(false);
         roomsListView.gameObject.SetActiveSafe(true);
         // Replaces the click handler, so the button leaves the lobby while rooms are listed.
-        actionButton.SetOnClick(new UnityEngine.Events.UnityAction(()=>MonitorClient.LeaveLobby()));
+        actionButton.SetOnClick(MonitorClient.LeaveLobby);
         buttonText.SetText("ReturnToLobbiesList");
     }
 
@@ -44,7 +44,7 @@ public class MonitorUI : MonoBehaviour
     {
         lobbiesListView.gameObject.SetActiveSafe(true);
         roomsListView.gameObject.SetActiveSafe(false);
-        actionButton.SetOnClick(new UnityEngine.Events.UnityAction(RefreshLobbyStats));
+        actionButton.SetOnClick(RefreshLobbyStats);
         buttonText.SetText("Refresh");
     }
 

@@ -197,7 +197,7 @@ public class MoveInfo : IEquatable<MoveInfo>
         {
             // The peak counts as reached when the letters are worth at least the peak, which
             // includes equality; the multiplier above only goes up on a strict excess.
-            return this.PeakBeforeMove > 0 && (!(this.PeakBeforeMove > this.LettersValue));
+            return this.PeakBeforeMove > 0 && this.PeakBeforeMove <= this.LettersValue;
         }
     }
     public int SingleColorIndex { get; set; }

@@ -20,7 +20,7 @@ public class PhotonEventArgs : EventArgs
         EventCode = eventData.Code;
         IsCustomEvent = EventCode < 204;
         // Exposes the raw parameter map so handlers can read keys that are not typed.
-        RawData = (Dictionary<byte, object>)eventData.Parameters;
+        RawData = eventData.Parameters;
         Server = server;
     }
 }

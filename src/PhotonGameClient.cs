@@ -202,7 +202,7 @@ public class PhotonGameClient : LoadBalancingClient
             result = new PhotonOperationResponseArgs(operationResponse, this.Server);
             // Finding no random match is expected while matchmaking, so it is logged as a warning
             // rather than an error.
-            if (operationResponse.ReturnCode == (int)ErrorCode.NoRandomMatchFound)
+            if (operationResponse.ReturnCode == ErrorCode.NoRandomMatchFound)
             {
                 Debug.LogWarningFormat("OpResponse={0}:{1}:{2}:{3},{4}:{5}:{6}:{7}",
                     Utils.GetConstantNameFromValue(typeof(OperationCode), operationResponse.OperationCode),
@@ -408,6 +408,6 @@ public class PhotonGameClient : LoadBalancingClient
         parameters.Add(ParameterCode.LobbyName, names);
         parameters.Add(ParameterCode.LobbyType, values);
 
-        this.loadBalancingPeer.OpCustom((byte)OperationCode.GetLobbyStats, parameters, true, 0);
+        this.loadBalancingPeer.OpCustom(OperationCode.GetLobbyStats, parameters, true, 0);
     }
 }

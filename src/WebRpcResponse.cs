@@ -19,18 +19,18 @@ public class WebRpcResponse : PhotonOperationResponseArgs
     {
         object value;
 
-        response.Parameters.TryGetValue((byte)ParameterCode.UriPath, out value);
+        response.Parameters.TryGetValue(ParameterCode.UriPath, out value);
         this.Name = value as string;
 
         // TryGetValue leaves value null when the key is missing, which gives -1 here; a value that
         // is present is unboxed as a byte.
-        response.Parameters.TryGetValue((byte)ParameterCode.WebRpcReturnCode, out value);
+        response.Parameters.TryGetValue(ParameterCode.WebRpcReturnCode, out value);
         this.WebRpcReturnCode = (value != null ? (byte)value : -1);
 
-        response.Parameters.TryGetValue((byte)ParameterCode.WebRpcParameters, out value);
+        response.Parameters.TryGetValue(ParameterCode.WebRpcParameters, out value);
         this.Parameters = value as Dictionary<string, object>;
 
-        response.Parameters.TryGetValue((byte)ParameterCode.WebRpcReturnMessage, out value);
+        response.Parameters.TryGetValue(ParameterCode.WebRpcReturnMessage, out value);
         // This replaces the operation's DebugMessage from the base with the web call's return
         // message, which may be null.
         this.DebugMessage = value as string;

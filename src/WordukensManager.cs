@@ -333,7 +333,7 @@ public class WordukensManager : Singleton<WordukensManager>
         // 0 each time visits each filled slot once.
         for (int i = 0; i < wordukensCounter; i++)
         {
-            Transform worduken = tempWordukensRack.GetChild(0).transform;
+            Transform worduken = tempWordukensRack.GetChild(0);
             ClearWordukenSlot(worduken);   
         }
 
