@@ -592,11 +592,11 @@ public class GameInfo : GameBaseInfo
             // EndedP2Won must directly follow EndedP1Won in GameStates.
             if (playerInfo.Score > playersInfo[1 - playerIndex].Score)
             {
-                State = (GameStates)(GameStates.EndedP1Won - 1 + move.PlayerNumber);
+                State = GameStates.EndedP1Won - 1 + move.PlayerNumber;
             }
             else if (playerInfo.Score < playersInfo[1 - playerIndex].Score)
             {
-                State = (GameStates)(GameStates.EndedP1Won - 1 + (3 - move.PlayerNumber));
+                State = GameStates.EndedP1Won - 1 + (3 - move.PlayerNumber);
             }
             else
             {
@@ -1337,11 +1337,11 @@ public class GameInfo : GameBaseInfo
         {
             // The resigned or canceled state is picked by offset from the P1 variant using the
             // resigning player's number.
-            State = (GameStates)(GameStates.P1Resigned - 1 + LocalPlayerNumber);
+            State = GameStates.P1Resigned - 1 + LocalPlayerNumber;
         }
         else
         {
-            State = (GameStates)(GameStates.P1Canceled - 1 + LocalPlayerNumber);
+            State = GameStates.P1Canceled - 1 + LocalPlayerNumber;
         }
     }
 
@@ -1349,11 +1349,11 @@ public class GameInfo : GameBaseInfo
     {
         if (BothPlayersJoined)
         {
-            State = (GameStates)(GameStates.P1Resigned - 1 + OpponentNumber);
+            State = GameStates.P1Resigned - 1 + OpponentNumber;
         }
         else
         {
-            State = (GameStates)(GameStates.P1Canceled - 1 + OpponentNumber);
+            State = GameStates.P1Canceled - 1 + OpponentNumber;
         }
     }
 

@@ -136,7 +136,7 @@ public class LanguageInfo
             // Nodes without children reuse the child list left over from the previous line,
             // because splitted is never reset.
             if (numberOfChildren > 0)
-                splitted = values[2].Split(new char[0]);
+                splitted = values[2].Split();
             Dawg[i - 6] = new DawgNode(numberOfChildren, isWordEnd, splitted);
         }
     }

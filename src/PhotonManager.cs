@@ -607,7 +607,7 @@ public class PhotonManager : Singleton<PhotonManager>
 
     private void InitGame(string gameId)
     {
-        if (Singleton<GameManager>.Instance.CurrentGameType == GameTypes.Practice || (int)Singleton<GameManager>.Instance.CurrentGameType == 0)
+        if (Singleton<GameManager>.Instance.CurrentGameType == GameTypes.Practice || Singleton<GameManager>.Instance.CurrentGameType == GameTypes.Undefined)
         {
             Debug.LogErrorFormat("CurrentGameType={0}, GameId={1}", Singleton<GameManager>.Instance.CurrentGameType.Stringify(), gameId);
         }
@@ -653,7 +653,7 @@ public class PhotonManager : Singleton<PhotonManager>
         {
             string serverAddress = region.Value;
             float pingTime = 0;
-            Ping ping = new Ping(serverAddress.Split(new char[] { ':' })[0]);
+            Ping ping = new Ping(serverAddress.Split(':')[0]);
             while (!ping.isDone && pingTime < minPingTime)
             {
                 pingTime += Time.deltaTime;
