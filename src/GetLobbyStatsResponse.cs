@@ -27,9 +27,7 @@ public class GetLobbyStatsResponse : PhotonOperationResponseArgs
         {
             return;
         }
-        // Here the player counts are read under key 229, while the lobby stats event reads them
-        // under ParameterCode.PeerCount.
-        int[] peercounts = (int[])operationResponse[(byte)229];
+        int[] peercounts = (int[])operationResponse[ParameterCode.PeerCount];
         if (peercounts.IsNullOrEmpty() || peercounts.Length != names.Length)
         {
             return;

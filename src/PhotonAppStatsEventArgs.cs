@@ -17,7 +17,7 @@ public class PhotonAppStatsEventArgs : PhotonEventArgs
     {
         RoomsCount = (int)eventData[ParameterCode.RoomCount];
         PlayersInRoomsCount = (int)eventData[ParameterCode.PeerCount];
-        PlayersOnMasterCount = (int)eventData[(byte)227];
+        PlayersOnMasterCount = (int)eventData[ParameterCode.MasterPeerCount];
     }
 
     public override string ToString()

@@ -10,6 +10,6 @@ public class PhotonErrorInfoEventArgs : PhotonInGameEventArgs
     public PhotonErrorInfoEventArgs(EventData eventData, string roomName)
         : base(eventData, roomName, false)
     {
-        DebugMessage = (string)eventData[(byte)218];
+        DebugMessage = (string)eventData[ParameterCode.Info];
     }
 }
