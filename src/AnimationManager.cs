@@ -221,7 +221,7 @@ public class AnimationManager : Singleton<AnimationManager> {
         // Sixteen entries are treated as a full grid in index order. Any other count is a partial
         // update where each entry's FlatIndex is used, and the displayed info is read back from
         // the grid state, not from the array.
-        if (count == 16)
+        if (count == GameConstants.GridSize)
         {
             for (int i = 0; i < count; ++i) {
                 var tile = gridManager.GetTileAt(i);
@@ -263,7 +263,7 @@ public class AnimationManager : Singleton<AnimationManager> {
         gridManager.Hide();
 
         // Full 4x4 grid, so 16 tiles. At 0.1 s per tile this takes about 1.6 s.
-        int count = 16;
+        int count = GameConstants.GridSize;
         for (int i = 0; i < count; ++i) {
             var tile = gridManager.GetTileAt(i);
             tile.SetDefaultUI();
@@ -313,7 +313,7 @@ public class AnimationManager : Singleton<AnimationManager> {
 
         gridManager.Hide();
 
-        int count = 16;
+        int count = GameConstants.GridSize;
         for (int i = 0; i < count; ++i)
         {
             var tile = gridManager.GetTileAt(i);

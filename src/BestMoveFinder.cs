@@ -33,7 +33,7 @@ public class BestMoveFinder : Singleton<BestMoveFinder> {
         return bestWordInGrid.ToArray();
     }
 
-    List<TileInfo> path = new List<TileInfo>(16);
+    List<TileInfo> path = new List<TileInfo>(GameConstants.GridSize);
 
     DawgIterator bestWordIterator;
     public int bestWordScore = 0;
@@ -82,7 +82,7 @@ public class BestMoveFinder : Singleton<BestMoveFinder> {
     /// <returns>A list of tiles that have the same colors</returns>
     public List<TileInfo> GetSameColorTiles(TileInfo[] grid, int color) {
         List<TileInfo> sameColorTiles = new List<TileInfo>();
-        for (int i = 0; i < 16; i++) {
+        for (int i = 0; i < GameConstants.GridSize; i++) {
             if (grid[i].ColorIndex == color) {
                 sameColorTiles.Add(grid[i]);
             }
@@ -138,7 +138,7 @@ public class BestMoveFinder : Singleton<BestMoveFinder> {
     /// </summary>
     /// <param name="grid">The grid.</param>
     private void FindBestBoggleWord(TileInfo[] grid) {
-        for (int i = 0; i < 16; i++) {
+        for (int i = 0; i < GameConstants.GridSize; i++) {
             path.Clear();
             FindNeighboringWordsRecursive(grid, grid[i], 0, path);
         }
@@ -175,7 +175,7 @@ public class BestMoveFinder : Singleton<BestMoveFinder> {
     private void FindBestUnicolorWord(TileInfo[] grid) {
         // Colors are indexed from 1 to 3; tiles of any other color index are never used in this
         // phase.
-        int nbColors = 3;
+        int nbColors = GameConstants.TileColorsCount;
         // For each color
         for (int i = 1; i <= nbColors; i++) {
             List<TileInfo> unicolorTiles = GetSameColorTiles(grid, i);

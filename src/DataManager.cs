@@ -821,9 +821,9 @@ public class
 			}
 			WordukenInfo[] opponentWordukens = new WordukenInfo[wordukensCount];
 			for (int i = 0; i < wordukensCount; i++) {
-				// Opponent wordukens are created with owner 2, their index, -1 and false. Only
+				// Opponent wordukens are created with owner 2, their index, no turn and false. Only
 				// their types come from the server.
-				opponentWordukens[i] = new WordukenInfo (2, i, (WordukenType)wordukens[i], -1, false);
+				opponentWordukens[i] = new WordukenInfo (2, i, (WordukenType)wordukens[i], GameConstants.WordukenNotUsedIndex, false);
 			}
 			// A join event must carry a "ts" timestamp, or the whole join is dropped through the
 			// catch below.

@@ -668,7 +668,7 @@ public class GameInfo : GameBaseInfo
             // tiles that changed and patch a copy of the previous grid.
             if (newRoundNumber == 0)
             {
-                if (newTiles.Length < 16)
+                if (newTiles.Length < GameConstants.GridSize)
                 {
                     Debug.LogError("First round should be whole !");
                 }
@@ -863,7 +863,7 @@ public class GameInfo : GameBaseInfo
             Debug.LogErrorFormat("Wrong WordukenInfo.ActorNr {0}", owner);
             return null;
         }
-        if (index < 0 || index >= 4)
+        if (index < 0 || index >= GameConstants.WordukenMaxCount)
         {
             Debug.LogErrorFormat("Wrong WordukenInfo.WordukenIndex {0}", index);
             return null;

@@ -506,9 +506,9 @@ public class GameManager : Singleton<GameManager>
 			for (int i = 0; i < gameInfo.LocalPlayerWordukens.Length; i++)
 			{
 				// On join or init ack the chosen power-ups leave the inventory for good: each
-				// count drops by one and the temporary rack is cleared. Shufflers and type 0 are
-				// not consumed.
-				if (gameInfo.LocalPlayerWordukens[i].Type != WordukenType.Shuffler && gameInfo.LocalPlayerWordukens[i].Type != 0)
+				// count drops by one and the temporary rack is cleared. Shufflers and empty slots
+				// are not consumed.
+				if (gameInfo.LocalPlayerWordukens[i].Type != WordukenType.Shuffler && gameInfo.LocalPlayerWordukens[i].Type != WordukenType.NoWorduken)
 				{
 					WordukensManager.WordukensInventory[gameInfo.LocalPlayerWordukens[i].Type].ItemsCount--;
 					WordukensManager.WordukensInventory[gameInfo.LocalPlayerWordukens[i].Type].ItemsOnTempRack = 0;

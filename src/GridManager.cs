@@ -20,7 +20,7 @@ public class GridManager : Singleton<GridManager>
     {
         get
         {
-            return 16;
+            return GameConstants.GridSize;
         }
     }
     private TileInfo[] gridState { get { return currentGenerator.GridState; } }

@@ -21,7 +21,7 @@ public class MiniGrid : MonoBehaviour
     {
         // The grid is always 16 tiles; SetLetters indexes straight into this array, so a snapshot
         // longer than 16 would throw.
-        gridTiles = new MiniTile[16];
+        gridTiles = new MiniTile[GameConstants.GridSize];
         InstantiateMiniTiles();
     }
 
@@ -30,7 +30,7 @@ public class MiniGrid : MonoBehaviour
     {
         GameObject miniTileObj;
         // Instantiate all the tiles :D
-        for (int i = 0; i < 16; i++)
+        for (int i = 0; i < GameConstants.GridSize; i++)
         {
             // Tiles come from the pool and are parented under miniGridObject, so their order in
             // the layout follows spawn order and index i.

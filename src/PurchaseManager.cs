@@ -417,9 +417,9 @@ public class PurchaseManager : Singleton<PurchaseManager>
     {
         var packName = GetPackName(type, size);
         Singleton<UIManager>.Instance.DisplayOverlayLoader("PROCESSING...");
-        // Types below 6 are power-up packs bought with coins at the cached price, which must
+        // Types below CoinsSmall are power-up packs bought with coins at the cached price, which must
         // already be in the catalog. Other types are coin packs bought through the app store.
-        if ((int)type < 6)
+        if (type < StorePackType.CoinsSmall)
         {
             VirtualPurchase(packName, (int)storeCatalog[packName].Price);
         }
@@ -464,7 +464,7 @@ public class PurchaseManager : Singleton<PurchaseManager>
         // Power-up ids keep their case: "com.CallaRia.SoldaRoAlpha.Worduken.<type>.<size>Pack".
         // Coin ids are lowercased: "com.callaria.soldaroalpha.worducoin.<size>pack". Lookups
         // compare ids as exact strings.
-        if ((int)type < 6)
+        if (type < StorePackType.CoinsSmall)
             return string.Format("{0}.Worduken.{1}.{2}Pack", "com.CallaRia.SoldaRoAlpha", type.Stringify(false), size.Stringify(false));
         return string.Format("{0}.worducoin.{1}pack", "com.CallaRia.SoldaRoAlpha".ToLowerInvariant(), size.Stringify(false).ToLowerInvariant());
     }

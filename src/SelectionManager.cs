@@ -310,7 +310,7 @@ public class SelectionManager : Singleton<SelectionManager>
     {
         get
         {
-            return WildCardPosition > -1;
+            return WildCardPosition > GameConstants.UnknowPosition;
         }
     }
 
@@ -363,7 +363,7 @@ public class SelectionManager : Singleton<SelectionManager>
         // length slot), so it is taken back there.
         if (wildCardRemoved)
         {
-            WildCardPosition = -1;
+            WildCardPosition = GameConstants.UnknowPosition;
             CurrentSelection.Length--;
         }
     }

@@ -85,8 +85,8 @@ public class TileScript : MonoBehaviour {
         // Grid slot is the grandparent's sibling index; e.g. slot 6 gives column 6 % 4 = 2 and row
         // 6 / 4 = 1. The divisor must match the grid width of 4.
         fIndex = transform.parent.parent.GetSiblingIndex();
-        hIndex = fIndex % 4;    // Column  (Horizontal Index)
-        vIndex = fIndex / 4;    // Row     (Vertical Index)
+        hIndex = fIndex % GameConstants.GridWidth;    // Column  (Horizontal Index)
+        vIndex = fIndex / GameConstants.GridWidth;    // Row     (Vertical Index)
     }
 
     // Reset colors ...

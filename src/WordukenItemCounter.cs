@@ -89,7 +89,7 @@ public class WordukenItemCounter : ObservableBehaviour<WordukenItemInfo>
                     break;
             }
             // The rack holds at most 4 wordukens.
-            var rackIsFull = WordukensManager.Instance.WordukensCounter == 4;
+            var rackIsFull = WordukensManager.Instance.WordukensCounter == GameConstants.WordukenMaxCount;
             if (GameManager.Instance.CurrentGameType == GameTypes.Practice)
             {
                 wordukenEquipButton.SetInteractable(!rackIsFull && !tmpWordukenActivated);
