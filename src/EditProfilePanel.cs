@@ -212,8 +212,8 @@ public class EditProfilePanel : PanelScript
 
     private void Local_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        // Only "AVATAR" changes refresh this panel; other property names are ignored.
-        if (e.PropertyName.Equals("AVATAR"))
+        // Only avatar changes refresh this panel; other property names are ignored.
+        if (e.PropertyName.Equals(SoldaRoProfile.PLAYER_AVATAR))
         {
             setDefaultProfilePictureButton.gameObject.SetActiveSafe(profileToUpdate.AvatarUrl.IsUrl());
             localProfilePictureHolder.SetAvatar(profileToUpdate.PlayerAvatar);

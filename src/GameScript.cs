@@ -83,7 +83,7 @@ public class GameScript : GameButton<GameInfo> {
     protected override void UpdateUI(object sender, System.ComponentModel.PropertyChangedEventArgs args) {
         // Only the listed property names change this button; any other name is ignored.
         switch (args.PropertyName) {
-            case "STATE":
+            case GameInfo.GAME_STATE:
                 switch (ItemInfo.State) {
                     case GameStates.UnmatchedWaiting:
                     case GameStates.Playing:
@@ -112,13 +112,13 @@ public class GameScript : GameButton<GameInfo> {
 
                 }
                 break;
-            case "OPPONENT_ID":
+            case GameInfo.OPPONENT_ID:
                 // The opponent can be assigned later, for example after random matchmaking, so the
                 // profile is looked up again.
                 opponentScript.IsDefaultOpponent = false;
                 opponentScript.ItemInfo = ProfileManager.Instance.GetProfile(ItemInfo.OpponentId, "OPPONENT", true);
                 break;
-            case "ROUND":
+            case GameInfo.ROUND_NUMBER:
                 if(currentRound != null)
                 currentRound.SetText("Round°{0},", ItemInfo.RoundNumber + 1);
                 // A new round changes both scores and the last move time, so both are refreshed
@@ -126,7 +126,7 @@ public class GameScript : GameButton<GameInfo> {
                 UpdateDomination();
                 UpdateTime();
                 break;
-            case "CACHED_EVENTS":
+            case GameInfo.CACHED_EVENTS:
                 pendingEventsWarning.SetActiveSafe(ItemInfo.HasCachedEvents);
                 break;
         }

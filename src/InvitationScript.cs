@@ -62,7 +62,7 @@ public class InvitationScript : GameButton<GameInfo> {
     /// <param name="args">The <see cref="System.ComponentModel.PropertyChangedEventArgs"/> instance containing the event data.</param>
     protected override void UpdateUI(object sender, System.ComponentModel.PropertyChangedEventArgs args) {
         switch (args.PropertyName) {
-            case "STATE":
+            case GameInfo.GAME_STATE:
                 switch (ItemInfo.State) {
                     case GameStates.Playing:
                     case GameStates.P1Waiting:
@@ -87,7 +87,7 @@ public class InvitationScript : GameButton<GameInfo> {
 
                 }
                 break;
-            case "CACHED_EVENTS":
+            case GameInfo.CACHED_EVENTS:
                 // Cached events are expected for invitations but show nothing here, so they are
                 // ignored without a warning.
                 break;

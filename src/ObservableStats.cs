@@ -51,25 +51,25 @@ public class ObservableStats : ObservableBehaviour<PlayerStatsInfo>
         {
             // Score and word share one label, so a change to either rewrites both as "word
             // (score)", e.g. "QUIZ (42)".
-            case "HiScoreMove":
+            case PlayerStatsInfo.HI_SCORE_MOVE:
                 hiScoreWord.SetText("{0} ({1})", stats.HiScoreMoveWord, stats.HiScoreMove);
                 break;
-            case "HiScoreMoveWord":
+            case PlayerStatsInfo.HI_SCORE_WORD:
                 hiScoreWord.SetText("{0} ({1})", stats.HiScoreMoveWord, stats.HiScoreMove);
                 break;
-            case "AvgLengthMove":
+            case PlayerStatsInfo.AVG_LENGTH_MOVE:
                 bestAvgLength.text = stats.AvgLengthMove.ToString();
                 break;
-            case "AvgScoreMove":
+            case PlayerStatsInfo.AVG_SCORE_MOVE:
                 bestAvgScore.text = stats.AvgScoreMove.ToString();
                 break;
-            case "HiMultiplier":
+            case PlayerStatsInfo.HI_MULTIPLIER:
                 hiMultiplier.text = stats.HiMultiplier.ToString();
                 break;
-            case "LongestWord":
+            case PlayerStatsInfo.LONGEST_WORD:
                 longestWord.text = stats.LongestWord;
                 break;
-            case "HiScoreGame":
+            case PlayerStatsInfo.HI_SCORE_GAME:
                 hiScoreGame.text = stats.HiScoreGame.ToString();
                 break;
         }

@@ -536,7 +536,7 @@ public class SelectionManager : Singleton<SelectionManager>
     {
         switch (e.PropertyName)
         {
-            case "CACHED_EVENTS":
+            case GameInfo.CACHED_EVENTS:
                 ToggleValidateLoading((sender as GameInfo).HasCachedEvents);
                 break;
         }

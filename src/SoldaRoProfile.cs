@@ -377,10 +377,10 @@ public class SoldaRoProfile : ObservableInfo
 					}
 
 					break;
-				case "LongestWord":
+				case PlayerStatsInfo.LONGEST_WORD:
 					Stats.LongestWord = data[key].Value;
 					break;
-				case "HiScoreMoveWord":
+				case PlayerStatsInfo.HI_SCORE_WORD:
 					Stats.HiScoreMoveWord = data[key].Value;
 					break;
 			}
