@@ -32,7 +32,7 @@ public class AvatarManager : MonoBehaviour {
     }
 
     //====================================================================================================================
-    // CLOUDNINAR CLIENT METHODS
+    // CLOUDINARY CLIENT METHODS
     //====================================================================================================================
     public void UploadLocalProfileAvatar(string path, bool deleteAfterUpload) {
         BackgroundAvatarUpload(path, deleteAfterUpload);
