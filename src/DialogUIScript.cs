@@ -207,13 +207,11 @@ public class DialogUIScript : MonoBehaviour
                 dialogTitle.text = "WORDUKEN LIMIT EXCEEDED";
                 dialogIcon.SetSprite(SpriteDpiManager.GetSpriteByName("Icon-Error"));
                 var clickedSlot = script as GenericWorduken;
-                // This reuses the wordukenDataClearAll local from an earlier case. C# switch
-                // sections share one scope, so it is only a name and no value carries over.
-                wordukenDataClearAll = clickedSlot.ItemInfo;
+                var slotWorduken = clickedSlot.ItemInfo;
                 // The limit of 1 is written directly into the text here and is not read from any
                 // setting.
                 contentText.text = string.Format("ONLY {0} WORODUKEN OF TYPE {1} CAN BE EQUIPED!",
-                    1, wordukenDataClearAll.Type.Stringify().ToUpperInvariant());
+                    1, slotWorduken.Type.Stringify().ToUpperInvariant());
                 break;
             case DialogTypes.UseWorduken:
                 opponentProfile.SetActiveSafe(false);
@@ -221,9 +219,9 @@ public class DialogUIScript : MonoBehaviour
                 dialogTitle.text = "CONFIRM WORDUKEN USE";
                 dialogIcon.SetSprite(SpriteDpiManager.GetSpriteByName("Icon-Error"));
                 clickedSlot = script as GenericWorduken;
-                wordukenDataClearAll = clickedSlot.ItemInfo;
+                slotWorduken = clickedSlot.ItemInfo;
                 contentText.text = string.Format("ARE YOU SURE YOU WANT TO USE {0} WORDUKEN?",
-                    wordukenDataClearAll.Type.Stringify().ToUpperInvariant());
+                    slotWorduken.Type.Stringify().ToUpperInvariant());
 
                 break;
             case DialogTypes.ValidationConfirmation:

@@ -103,19 +103,19 @@ public class GameInfo : GameBaseInfo
         IList rounds = data["r"] as IList;
         for (int i = 0; i < rounds.Count; i++)
         {
-            var newRound = rounds[i] as IDictionary<string, object>;            
-            GameRoundInfo r = new GameRoundInfo(this, newRound);
-            if (!AddNewRound(r))
+            var roundData = rounds[i] as IDictionary<string, object>;            
+            GameRoundInfo round = new GameRoundInfo(this, roundData);
+            if (!AddNewRound(round))
             {
-                Debug.LogErrorFormat("Error adding round {1} to game {0}", this, r);
+                Debug.LogErrorFormat("Error adding round {1} to game {0}", this, round);
                 return;
             }
 
-            if (newRound.ContainsKey("m"))
+            if (roundData.ContainsKey("m"))
             {
-                var tmp = newRound["m"] as IList;
-                var moveP1 = tmp[0] as IDictionary<string, object>;
-                var moveP2 = tmp[1] as IDictionary<string, object>;
+                var moves = roundData["m"] as IList;
+                var moveP1 = moves[0] as IDictionary<string, object>;
+                var moveP2 = moves[1] as IDictionary<string, object>;
 
                 if (moveP1.Count == 0 && moveP2.Count == 0)
                 {
@@ -163,7 +163,7 @@ public class GameInfo : GameBaseInfo
                     else
                     {
                         Debug.LogErrorFormat("Unexpected unhandled situation move1 {0} move2 {1} game {2} round {3}",
-                            move1, move2, this, r);
+                            move1, move2, this, round);
                     }
                 }
             }
@@ -458,14 +458,14 @@ public class GameInfo : GameBaseInfo
         // When turn % 3 is 0, the turn closed a round and could belong to either player, so player
         // 1's move is checked against the turn number first and player 2's is used otherwise.
         int roundNr = Utils.TurnToRound(turn);
-        int move = turn % 3;
+        int actorNr = turn % 3;
 
         MoveInfo result;
-        if (move == 0)
+        if (actorNr == 0)
         {
             // turn ended round
-            move = 1;
-            result = GetRound(roundNr).GetMove(move);
+            actorNr = 1;
+            result = GetRound(roundNr).GetMove(actorNr);
             if (result.IsNull() || (result.TurnNumber != turn))
             {
                 result = GetRound(roundNr).GetMove(2);
@@ -473,7 +473,7 @@ public class GameInfo : GameBaseInfo
         }
         else
         {
-            result = GetRound(roundNr).GetMove(move);
+            result = GetRound(roundNr).GetMove(actorNr);
         }
 
         return result;

@@ -312,20 +312,20 @@ public class GameManager : Singleton<GameManager>
 		case GameTypes.Challenge:
 			if (!string.IsNullOrEmpty(GamesListManager.CurrentGameId))
 			{
-				GameInfo currentGame = GamesListManager.CurrentGame;
+				GameInfo challengeGame = GamesListManager.CurrentGame;
 				// Only the invited side, player 2, joins an existing challenge room, and only
 				// while the creator is the sole member.
-				if (currentGame.GameType == GameTypes.Challenge && currentGame.LocalPlayerNumber == 2 && !currentGame.BothPlayersJoined)
+				if (challengeGame.GameType == GameTypes.Challenge && challengeGame.LocalPlayerNumber == 2 && !challengeGame.BothPlayersJoined)
 				{
 					UIManager.Instance.DisplayOverlayLoader("JOINING...");
-					if (!photonManager.JoinGame(currentGame))
+					if (!photonManager.JoinGame(challengeGame))
 					{
-						Debug.LogErrorFormat("Error joining challenge game {0}", currentGame);
+						Debug.LogErrorFormat("Error joining challenge game {0}", challengeGame);
 					}
 				}
 				else
 				{
-					Debug.LogErrorFormat("Something went wrong while joining challenge {0}", currentGame);
+					Debug.LogErrorFormat("Something went wrong while joining challenge {0}", challengeGame);
 				}
 			}
 			else if (!string.IsNullOrEmpty(CurrentGameOpponent))
@@ -384,8 +384,8 @@ public class GameManager : Singleton<GameManager>
 
 	public void OnQuitGameRequested()
 	{
-		string text = GamesListManager.CurrentGameId;
-		if (string.IsNullOrEmpty(text))
+		string gameId = GamesListManager.CurrentGameId;
+		if (string.IsNullOrEmpty(gameId))
 		{
 			Debug.LogErrorFormat("Trying to quit game but CurrentGame is null, CurrentScreenState={0}", CurrentScreenState.Stringify());
 		}
@@ -397,10 +397,10 @@ public class GameManager : Singleton<GameManager>
 		case GameScreenStates.SelectingWorduken:
 		case GameScreenStates.GameOver:
 		case GameScreenStates.Undefined:
-			Debug.LogErrorFormat("Unexpected CurrentScreenState={0} while trying to quit game {1}!", CurrentScreenState.Stringify(), text.Stringify());
+			Debug.LogErrorFormat("Unexpected CurrentScreenState={0} while trying to quit game {1}!", CurrentScreenState.Stringify(), gameId.Stringify());
 			break;
 		case GameScreenStates.Quitting:
-			Debug.LogWarningFormat("Already quitting game {0}! Button pressed twice?", text.Stringify());
+			Debug.LogWarningFormat("Already quitting game {0}! Button pressed twice?", gameId.Stringify());
 			return;
 		}
 		// Quitting while a one-use power-up is active asks for confirmation because it would be
@@ -581,9 +581,9 @@ public class GameManager : Singleton<GameManager>
 	{
 		// Used while the game is Blocked: the next round is rebuilt from the current round and
 		// resent, stamped with the game's last update time.
-		GameRoundInfo gameRoundInfo2 = GetNextRoundToSend(CurrentGame, CurrentGame.RoundNumber, CurrentGame.LastUpdatedTimeStamp);
-		CurrentGame.AddPendingEvent(CustomEventCodes.NewRound, gameRoundInfo2.RoundNumber);
-		return photonManager.SendRound(CurrentGame.Id, CurrentGame.LocalPlayerNumber, gameRoundInfo2);
+		GameRoundInfo nextRound = GetNextRoundToSend(CurrentGame, CurrentGame.RoundNumber, CurrentGame.LastUpdatedTimeStamp);
+		CurrentGame.AddPendingEvent(CustomEventCodes.NewRound, nextRound.RoundNumber);
+		return photonManager.SendRound(CurrentGame.Id, CurrentGame.LocalPlayerNumber, nextRound);
 	}
 
 	private void CurrentGame_OnWordukenUsed(GenericWorduken slot)

@@ -152,15 +152,15 @@ public class SettingsManager : Singleton<SettingsManager>
     }
 
     #region External events
-    private void BetterToggle_ToggleValueChanged(BetterToggle obj)
+    private void BetterToggle_ToggleValueChanged(BetterToggle toggle)
     {
-        switch (obj.name)
+        switch (toggle.name)
         {
             case "En-Settings":
             case "Fr-Settings":
                 // The toggle's sibling position plus one gives the language value, the reverse of
                 // the mapping at login.
-                DefaultLanguage = (Languages)(obj.transform.GetSiblingIndex() + 1);
+                DefaultLanguage = (Languages)(toggle.transform.GetSiblingIndex() + 1);
                 break;
         }
     }

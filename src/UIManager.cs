@@ -185,11 +185,11 @@ public class UIManager : Singleton<UIManager>
 		}
 		// When a dialog is on top and dismissDialog is set, the dialog is skipped unless the panel
 		// being opened is the one already under it.
-		bool flag = dimissDialog && topPanel.isOverlay && topPanel.Previous != panel;
+		bool dismissTopDialog = dimissDialog && topPanel.isOverlay && topPanel.Previous != panel;
 		// With a dialog on top, the panel under it is swapped out and the dialog stays on top.
 		// topPanel is left as the dialog and the new panel becomes its Previous, so closing the
 		// dialog lands on the new panel.
-		if (!flag && topPanel.isOverlay)
+		if (!dismissTopDialog && topPanel.isOverlay)
 		{
 			IsTransitioning = true;
 			destinationPanel = panel;
@@ -204,7 +204,7 @@ public class UIManager : Singleton<UIManager>
 		panel.Previous = previous;
 		// If a CloseBeforeRedirect handler is attached, the handler closes the dialog instead of
 		// Close being called here. With no handler, the dialog itself is closed.
-		if (flag && UIManager.CloseBeforeRedirect != null)
+		if (dismissTopDialog && UIManager.CloseBeforeRedirect != null)
 		{
 			UIManager.CloseBeforeRedirect();
 		}
@@ -380,19 +380,19 @@ public class UIManager : Singleton<UIManager>
 		OpenDialogPanel(DialogTypes.LogOut, null, null);
 	}
 
-	public void OpenCancelInvitationDialog(GameScript gameScript, SoldaRoProfile opponentScriptItemInfo)
+	public void OpenCancelInvitationDialog(GameScript gameScript, SoldaRoProfile opponent)
 	{
-		OpenDialogPanel(DialogTypes.CancelInvitation, gameScript, opponentScriptItemInfo);
+		OpenDialogPanel(DialogTypes.CancelInvitation, gameScript, opponent);
 	}
 
-	public void OpenPlayerInvitationDialog(InvitationScript invitationScript, SoldaRoProfile opponentScriptItemInfo)
+	public void OpenPlayerInvitationDialog(InvitationScript invitationScript, SoldaRoProfile opponent)
 	{
-		OpenDialogPanel(DialogTypes.PlayerInvitation, invitationScript, opponentScriptItemInfo);
+		OpenDialogPanel(DialogTypes.PlayerInvitation, invitationScript, opponent);
 	}
 
-	public void OpenLoseWordukenOnQuitDialog(GameManager gameManager, WordukenInfo wordukensManagerWordukenInUse)
+	public void OpenLoseWordukenOnQuitDialog(GameManager gameManager, WordukenInfo wordukenInUse)
 	{
-		OpenDialogPanel(DialogTypes.LoseWordukenOnQuit, gameManager, wordukensManagerWordukenInUse);
+		OpenDialogPanel(DialogTypes.LoseWordukenOnQuit, gameManager, wordukenInUse);
 	}
 
 	public void OpenGameLimitReachedDialog()

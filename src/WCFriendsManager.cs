@@ -176,7 +176,7 @@ public class WCFriendsManager : Singleton<WCFriendsManager>
         Unload();
     }
 
-    private void PlayFabLogicOnLoggedIn(string s)
+    private void PlayFabLogicOnLoggedIn(string playFabId)
     {
         //already started?
         if (!getFriendsCoroutine.IsNull()) return;

@@ -34,10 +34,10 @@ public class WordukenInfo : ObservableInfo
         UsedInMove = usedInMove;
     }
 
-    public WordukenInfo(int actorNr, int i, IDictionary<string, object> parameters)
+    public WordukenInfo(int actorNr, int index, IDictionary<string, object> parameters)
     {
         OwnerNr = actorNr;
-        Index = i;
+        Index = index;
         // A number may arrive boxed as any integer type (ToDictionary writes the type as a byte).
         Turn = Convert.ToInt32(parameters["t"]);
         Type = (WordukenType)Convert.ToInt32(parameters["wt"]);

@@ -66,15 +66,15 @@ public class WordukensSelectorPanel : PanelScript
         }
     }
 
-    void BetterToggle_ToggleValueChanged(BetterToggle obj)
+    void BetterToggle_ToggleValueChanged(BetterToggle toggle)
     {
-        switch (obj.name)
+        switch (toggle.name)
         {
             case "En-PreGame":
             case "Fr-PreGame":
                 // The sibling index is mapped to the Languages enum, with index 0 giving value 1.
                 // Reordering the toggles in the container changes which language is picked.
-                GameManager.Instance.CurrentGameLanguage = (Languages)(obj.transform.GetSiblingIndex() + 1);
+                GameManager.Instance.CurrentGameLanguage = (Languages)(toggle.transform.GetSiblingIndex() + 1);
                 break;
         }
     }
