@@ -115,16 +115,16 @@ public class
 				case "fixRound":
 					// The fixRound reply returns the round number, which is acknowledged as a
 					// NewRound event.
-					int r = (int)e.Parameters["r"];
-					string gameId1 = e.Parameters["GameId"] as string;
-					GameManager.Instance.OnEventAck (gameId1, CustomEventCodes.NewRound, r);
+					int roundNumber = (int)e.Parameters["r"];
+					string gameId = e.Parameters["GameId"] as string;
+					GameManager.Instance.OnEventAck (gameId, CustomEventCodes.NewRound, roundNumber);
 					break;
 				case "findMatch":
 					// An empty findMatch result means no open game was found, so a new random room
 					// is created instead of joining one.
 					if (!e.Parameters.IsNullOrEmpty ()) {
-						string gameId2 = e.Parameters["GameId"] as string;
-						PhotonManager.Instance.JoinGame (gameId2, GameManager.Instance.CurrentGameLanguage, GameTypes.Random);
+						string matchGameId = e.Parameters["GameId"] as string;
+						PhotonManager.Instance.JoinGame (matchGameId, GameManager.Instance.CurrentGameLanguage, GameTypes.Random);
 					}
 					else if (!PhotonManager.Instance.CreateRandomRoom (GameManager.Instance.CurrentGameLanguage)) {
 						Debug.LogErrorFormat ("Error Creating Random Room for Language {0}", GameManager.Instance.CurrentGameLanguage.Stringify ());
@@ -209,18 +209,18 @@ public class
 				GamesListManager.Instance.InstantiateGamesList ();
 				break;
 			case "resign":
-				string gameId3 = dataDictionary["GameId"] as string;
-				GameManager.Instance.OnLocalPlayerResigned (gameId3);
+				string resignedGameId = dataDictionary["GameId"] as string;
+				GameManager.Instance.OnLocalPlayerResigned (resignedGameId);
 				break;
 			case "fixRound":
-				string gameId1 = dataDictionary["GameId"] as string;
-				int r = (int)dataDictionary["r"];
-				GameManager.Instance.OnEventAck (gameId1, CustomEventCodes.NewRound, r);
+				string gameId = dataDictionary["GameId"] as string;
+				int roundNumber = (int)dataDictionary["r"];
+				GameManager.Instance.OnEventAck (gameId, CustomEventCodes.NewRound, roundNumber);
 				break;
 			case "findMatch":
 				if (!dataDictionary.IsNullOrEmpty ()) {
-					string gameId2 = dataDictionary["GameId"] as string;
-					PhotonManager.Instance.JoinGame (gameId2, GameManager.Instance.CurrentGameLanguage, GameTypes.Random);
+					string matchGameId = dataDictionary["GameId"] as string;
+					PhotonManager.Instance.JoinGame (matchGameId, GameManager.Instance.CurrentGameLanguage, GameTypes.Random);
 				}
 				else if (!PhotonManager.Instance.CreateRandomRoom (GameManager.Instance.CurrentGameLanguage)) {
 					Debug.LogErrorFormat ("Error Creating Random Room for Language {0}", GameManager.Instance.CurrentGameLanguage.Stringify ());
@@ -526,7 +526,7 @@ public class
 				// then passed on as the notify flag. Events from the local player mean they were
 				// made on another device, so notifications are off and the open game is restarted
 				// below.
-				bool foundLocalPlayerEvent = true;
+				bool noLocalPlayerEvent = true;
 				if (updatedGame.ContainsKey ("e")) {
 					IList updatedGameEvents = updatedGame["e"] as IList;
 					// ReSharper disable once PossibleNullReferenceException
@@ -537,7 +537,7 @@ public class
 						// order.
 						int actorNr = Convert.ToInt32 (gameEvent[0]);
 						if (actorNr == gameInfo.LocalPlayerNumber) {
-							foundLocalPlayerEvent = false;
+							noLocalPlayerEvent = false;
 							break;
 						}
 					}
@@ -547,7 +547,7 @@ public class
 						CustomEventCodes evCode = (CustomEventCodes)Convert.ToInt32 (gameEvent[1]);
 						IDictionary<string, object> parameters = gameEvent[2] as IDictionary<string, object>;
 
-						DispatchEventProcessing (gameInfo, actorNr, evCode, parameters, foundLocalPlayerEvent);
+						DispatchEventProcessing (gameInfo, actorNr, evCode, parameters, noLocalPlayerEvent);
 
 						// A Resign event in the update also queues the game for deletion on the
 						// server.
@@ -594,7 +594,7 @@ public class
 						gameInfo.State = newState;
 					}
 				}
-				if (!foundLocalPlayerEvent && gameId.Equals (GamesListManager.CurrentGameId)) {
+				if (!noLocalPlayerEvent && gameId.Equals (GamesListManager.CurrentGameId)) {
 					// restart game to use new request data from server
 					Debug.LogWarningFormat ("RestartingGame {0} as it received {1} events from server, probably made on another device!", gameId, cachedEventsCount);
 					GameManager.Instance.RestartGame (GamesListManager.GetGame (gameId));
@@ -716,11 +716,11 @@ public class
 			gameInfo.State = GameStates.UnmatchedPlaying;
 			if (eventData.ContainsKey ("w")) {
 				IList oppWordukensEnumerable = eventData["w"] as IList;
-				int[] oppWords = new int[oppWordukensEnumerable.Count];
+				int[] oppWordukenTypes = new int[oppWordukensEnumerable.Count];
 				for (int i = 0; i < oppWordukensEnumerable.Count; i++) {
-					oppWords[i] = Convert.ToInt32 (oppWordukensEnumerable[i]);
+					oppWordukenTypes[i] = Convert.ToInt32 (oppWordukensEnumerable[i]);
 				}
-				gameInfo.OpponentWordukens = oppWords.ToWordukensArray (1);
+				gameInfo.OpponentWordukens = oppWordukenTypes.ToWordukensArray (1);
 			}
 			else {
 				// With no opponent wordukens in the data, an empty set is still built so the field
