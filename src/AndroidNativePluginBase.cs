@@ -3,7 +3,7 @@ using UnityEngine;
 [DisallowMultipleComponent]
 public abstract class AndroidNativePluginBase : MonoBehaviour
 {
-    public delegate void AndroidPluginCallback(string permission);
+    public delegate void AndroidPluginCallback(string result);
 
     protected AndroidJavaClass pluginClass;
     protected AndroidJavaObject pluginInstance;

@@ -84,9 +84,9 @@ public class AnimationManager : Singleton<AnimationManager> {
     private WaitForSeconds transitionDelay;
     private WaitForSeconds generationDelay;
 
-    private WaitForSeconds wordukensInstantiationDelayCoroutine;
-    private WaitForSeconds wordukensRackDeployDelayCoroutine;
-    private WaitForSeconds stopGameDelayCoroutine;
+    private WaitForSeconds wordukensInstantiationWait;
+    private WaitForSeconds wordukensRackDeployWait;
+    private WaitForSeconds stopGameWait;
 
     //====================================================================================================================
     // UNITY METHODS
@@ -145,9 +145,9 @@ public class AnimationManager : Singleton<AnimationManager> {
     private void Start() {
         selectionDelay = new WaitForSeconds(selectionDelayUnit);
         deselectionDelay = new WaitForSeconds(deselectionDelayUnit);
-        wordukensRackDeployDelayCoroutine = new WaitForSeconds(wordukensRackDeployDelay);
-        stopGameDelayCoroutine = new WaitForSeconds(stopGameDelay);
-        wordukensInstantiationDelayCoroutine = new WaitForSeconds(wordukensInstantiationDelay);
+        wordukensRackDeployWait = new WaitForSeconds(wordukensRackDeployDelay);
+        stopGameWait = new WaitForSeconds(stopGameDelay);
+        wordukensInstantiationWait = new WaitForSeconds(wordukensInstantiationDelay);
         generationDelay = new WaitForSeconds(generationDelayUnit);
         transitionDelay = new WaitForSeconds(transitionDelayUnit);
     }
@@ -349,7 +349,7 @@ public class AnimationManager : Singleton<AnimationManager> {
             selectionManager.selectionText.SetText("YOU PLAYED {0}", move.Word);
         }
 
-        yield return wordukensRackDeployDelayCoroutine;
+        yield return wordukensRackDeployWait;
         switch (move.WordukenUsed)
         {
             case WordukenType.BestMove:
@@ -452,7 +452,7 @@ public class AnimationManager : Singleton<AnimationManager> {
     //====================================================================================================================
     private IEnumerator DelayWordukenInstantiationCoroutine(WordukenInfo[] wordukens, int turnNumber)
     {
-        yield return wordukensInstantiationDelayCoroutine;
+        yield return wordukensInstantiationWait;
         wordukensManager.InstantiateWordukens(wordukens, turnNumber, inReplay: true);
     }
     //====================================================================================================================
@@ -464,7 +464,7 @@ public class AnimationManager : Singleton<AnimationManager> {
     private IEnumerator DelayStopGameCoroutine()
     {
         selectionManager.selectionText.SetText("GAME OVER!");
-        yield return stopGameDelayCoroutine;
+        yield return stopGameWait;
         // Queued, so the game stops only after earlier animations plus a 2 s hold.
         gameManager.StopGame();
     }

@@ -31,11 +31,11 @@ public class AssetBundleLoader : MonoBehaviour
                
         if (request.IsDone())
         {
-            var itemClone = request.GetAsset<T>();
+            var asset = request.GetAsset<T>();
             
             if (successCallback != null)
             {
-                successCallback(itemClone);
+                successCallback(asset);
             }
 
             // The bundle is unloaded only on success, after the callback has run.

@@ -151,17 +151,17 @@ public class BestMoveFinder : Singleton<BestMoveFinder> {
     /// <returns></returns>
     private void AddWord(List<TileInfo> word) {
         int nbLetters = word.Count;
-        string[] wordOfPossibleColors = new string[nbLetters];
+        string[] letters = new string[nbLetters];
         for (int i = 0; i < nbLetters; i++) {
-            wordOfPossibleColors[i] = word[i].Letter;
+            letters[i] = word[i].Letter;
         }
-        int score = ScoreManager.WordToScore(wordOfPossibleColors);
+        int score = ScoreManager.WordToScore(letters);
         // Ties in score go to the shorter word, e.g. a 3-letter word beats a 5-letter word with
         // the same score.
         if (score > bestWordScore || (score == bestWordScore && nbLetters < bestWordInGrid.Count)) {
             bestWordInGrid.Clear();
             bestWordScore = score;
-            for (int i = 0; i < wordOfPossibleColors.Length; i++) {
+            for (int i = 0; i < letters.Length; i++) {
                 bestWordInGrid.Add(word[i].FlatIndex);
             }
         }

@@ -181,7 +181,7 @@ public class EditProfilePanel : PanelScript
         {
             androidCameraPlugin.TakePicture(PlayFabLogic.PlayFabId,
                 path => { avatarManager.UploadLocalProfileAvatar(path, true); },
-                path => { UIManager.Instance.DisplayErrorMessage("Error Taking Picture!",true); });
+                resultCode => { UIManager.Instance.DisplayErrorMessage("Error Taking Picture!",true); });
         }, permission =>
         {
             UIManager.Instance.DisplayErrorMessage("Permission Denied!",true);

@@ -66,15 +66,15 @@ public abstract class InputFormPanel : PanelScript
     /// <summary>
     /// Enabling submit also hides any error bubble, so a valid form clears the old message.
     /// </summary>
-    protected virtual void ToggleSubmit(bool check)
+    protected virtual void ToggleSubmit(bool interactable)
     {
-        if (check)
+        if (interactable)
         {
             HideBubble();
         }
 
-        submitButton.interactable = check;
-        submitButtonImage.color = check ? submitActiveColor : submitInactiveColor;
+        submitButton.interactable = interactable;
+        submitButtonImage.color = interactable ? submitActiveColor : submitInactiveColor;
     }
 
     /// <summary>

@@ -95,10 +95,10 @@ public class ProfileManager : Singleton<ProfileManager>
                 yield return null;
             }
             // PlayersMet must not gain entries while this loop runs, or MoveNext throws.
-            var keyEnumerator = PlayersMet.Values.GetEnumerator();
-            while (keyEnumerator.MoveNext())
+            var profileEnumerator = PlayersMet.Values.GetEnumerator();
+            while (profileEnumerator.MoveNext())
             {
-                keyEnumerator.Current.LoadOrRefresh();
+                profileEnumerator.Current.LoadOrRefresh();
             }
             // Counts scaled Time.deltaTime, so a timeScale of 0 stalls the interval.
             timer = 60f;

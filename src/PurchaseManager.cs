@@ -329,24 +329,24 @@ public class PurchaseManager : Singleton<PurchaseManager>
 
     private void OnStoreItemsLoaded(GetStoreItemsResult getStoreItemsResult)
     {
-        List<StoreItem> catalogItems = getStoreItemsResult.Store;
-        for (int i = 0, length = catalogItems.Count; i < length; i++)
+        List<StoreItem> storeItems = getStoreItemsResult.Store;
+        for (int i = 0, length = storeItems.Count; i < length; i++)
         {
-            StoreItem catalogItem = catalogItems[i];
+            StoreItem storeItem = storeItems[i];
 
             // One item with a real-money price or more than one virtual price stops the whole
             // loop, and later items are not read.
-            if (!catalogItem.RealCurrencyPrices.IsNull() || catalogItem.VirtualCurrencyPrices.Count > 1)
+            if (!storeItem.RealCurrencyPrices.IsNull() || storeItem.VirtualCurrencyPrices.Count > 1)
             {
                 Debug.LogErrorFormat("Unexpected");
                 return;
             }
 
-            if (catalogItem.VirtualCurrencyPrices.ContainsKey("WC"))
+            if (storeItem.VirtualCurrencyPrices.ContainsKey("WC"))
             {
-                var storePackInfo = GetPackInfo(catalogItem.ItemId);
+                var storePackInfo = GetPackInfo(storeItem.ItemId);
                 storePackInfo.Currency = "WC";
-                storePackInfo.Price = catalogItem.VirtualCurrencyPrices["WC"];
+                storePackInfo.Price = storeItem.VirtualCurrencyPrices["WC"];
             }
         }
     }

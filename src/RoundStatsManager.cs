@@ -38,17 +38,17 @@ public class RoundStatsManager : MonoBehaviour
     /// Unlike the moves list, a null round here is not guarded and would throw on the first
     /// property read.
     /// </summary>
-    private void OnGameTurnChanged(GameRoundInfo gameInfo)
+    private void OnGameTurnChanged(GameRoundInfo roundInfo)
     {
         //Update the variables displayed to match the new turn info
 
         //Update the right word grid
-        MoveInfo opponentMove = gameInfo.OpponentMove;
+        MoveInfo opponentMove = roundInfo.OpponentMove;
         // Without an opponent move the snapshot is shown with no highlight and every value,
         // multiplier included, is zero.
         if(opponentMove == null)
         {
-            rightWordGrid.SetLetters(gameInfo.GridSnapshot);
+            rightWordGrid.SetLetters(roundInfo.GridSnapshot);
             rightWordLengthBonusText.SetText(0);
             rightMultiplierText.SetText(0);
             rightWordLettersValueText.SetText(0);
@@ -66,14 +66,14 @@ public class RoundStatsManager : MonoBehaviour
         }
 
         //Update the left word grid
-        MoveInfo playerMove = gameInfo.PlayerMove;
+        MoveInfo playerMove = roundInfo.PlayerMove;
         if(playerMove == null)
         {
             leftWordLengthBonusText.SetText(0);
             leftMultiplierText.SetText(0);
             leftWordLettersValueText.SetText(0);
             leftWordTotalScoreText.SetText(0);
-            leftWordGrid.SetLetters(gameInfo.GridSnapshot);
+            leftWordGrid.SetLetters(roundInfo.GridSnapshot);
         }
         else
         {

@@ -78,12 +78,12 @@ public class SpriteDpiManager
     /// </summary>
     public static void LoadAnimatedSprites(DpiRange dpiRange)
     {
-        AnimatedObject[] enumerator = Enum.GetValues(typeof(AnimatedObject)) as AnimatedObject[];
-        int count = enumerator.Length;
+        AnimatedObject[] animatedObjects = Enum.GetValues(typeof(AnimatedObject)) as AnimatedObject[];
+        int count = animatedObjects.Length;
         animatedSprites = new Dictionary<AnimatedObject, Dictionary<string, Sprite>>(count);
         for (int i = 0; i < count; i++)
         {
-            animatedSprites.Add(enumerator[i], LoadAnimatedSprites(enumerator[i], dpiRange));
+            animatedSprites.Add(animatedObjects[i], LoadAnimatedSprites(animatedObjects[i], dpiRange));
         }
     }
 
