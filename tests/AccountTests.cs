@@ -1,4 +1,4 @@
-// The account jobs (issue 5): sign-up checks, sign-in, password reset, a later start, log out,
+// Accounts: sign-up checks, sign-in, password reset, a later start, log out,
 // settings kept per player, own profile with statistics, the displayed name, email and password
 // added to an account, and the connection-lost dialog with the reconnect.
 using System;

@@ -1,4 +1,4 @@
-// The monitor tool (job 25): app and lobby statistics with a game host in a random game, join and
+// The monitor tool: app and lobby statistics with a game host in a random game, join and
 // leave a lobby; the rooms list of a lobby as rooms come and go.
 using System;
 using System.Collections.Generic;

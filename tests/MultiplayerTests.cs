@@ -1,4 +1,4 @@
-// Multiplayer (jobs 18-21): two players, each a host process kept open and typed to as the game goes,
+// Multiplayer: two players, each a host process kept open and typed to as the game goes,
 // against one stand-in server: random games per language played to their end, a game reopened from the
 // list after a restart, an ended game deleted, challenges accepted and declined, a resignation, pull to
 // refresh and the notifications; and Photon's reconnection after a server restart (PhotonManager.cs:283).

@@ -1,4 +1,4 @@
-// The practice game against the bot (jobs 15, 16, 17): a game with each worduken played through the
+// The practice game against the bot: a game with each worduken played through the
 // host to its end and again, then the rules it rests on: the score of a move, the dictionary's word
 // check and the bot's search.
 using System;

@@ -1,4 +1,4 @@
-// Friends, avatars, linked accounts and sharing (jobs 9 other players, 10, 11, 12, 23): hosts signed up on one server.
+// Friends, avatars, linked accounts and sharing: hosts signed up on one server.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// The store (job 14): prices from the server's catalog and store, a worduken pack bought with coins,
+// The store: prices from the server's catalog and store, a worduken pack bought with coins,
 // a pack the player can't afford, and a coin pack that billing leaves unpaid.
 using System;
 using System.Linq;
