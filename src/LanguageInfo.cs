@@ -112,7 +112,7 @@ public class LanguageInfo
         // Sized to all lines, but the graph uses only lines 6 and later, so the last six slots
         // stay null.
         Dawg = new DawgNode[lines.Length];
-        string[] splitted = null;
+        string[] edges = null;
         letterScores = Array.ConvertAll(lines[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), int.Parse);
         letterCumulativeRanges = Array.ConvertAll(lines[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries), float.Parse);
         alphabet = lines[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -134,10 +134,10 @@ public class LanguageInfo
             bool isWordEnd = int.Parse(values[0]) == 0 ? false : true;
             int numberOfChildren = int.Parse(values[1]);
             // Nodes without children reuse the child list left over from the previous line,
-            // because splitted is never reset.
+            // because edges is never reset.
             if (numberOfChildren > 0)
-                splitted = values[2].Split();
-            Dawg[i - 6] = new DawgNode(numberOfChildren, isWordEnd, splitted);
+                edges = values[2].Split();
+            Dawg[i - 6] = new DawgNode(numberOfChildren, isWordEnd, edges);
         }
     }
 

@@ -716,28 +716,28 @@ public class PhotonManager : Singleton<PhotonManager>
         string gameId = CurrentlyJoinedRoom.Name;
         if (GamesListManager.Contains(gameId))
         {
-            GameInfo tempGameInfo = GamesListManager.GetGame(gameId);
-            if (tempGameInfo.GameType == GameTypes.Challenge)
+            GameInfo gameInfo = GamesListManager.GetGame(gameId);
+            if (gameInfo.GameType == GameTypes.Challenge)
             {
                 if (!AckEventReception((byte)CustomEventCodes.InitGame))
                 {
-                    Debug.LogWarningFormat("Error removing InitGame event from events cache of Photon room {0}", tempGameInfo.Id);
+                    Debug.LogWarningFormat("Error removing InitGame event from events cache of Photon room {0}", gameInfo.Id);
                 }
-                tempGameInfo.LocalPlayerWordukens = wordukensManager.GetInGameWordukens(2);
-                tempGameInfo.State += 2;
-                tempGameInfo.AddPendingEvent(CustomEventCodes.JoinGame, 0);
+                gameInfo.LocalPlayerWordukens = wordukensManager.GetInGameWordukens(2);
+                gameInfo.State += 2;
+                gameInfo.AddPendingEvent(CustomEventCodes.JoinGame, 0);
 
                 uiManager.DismissOverlayLoader();
-                gameManager.StartGame(tempGameInfo);
+                gameManager.StartGame(gameInfo);
 
-                if (!SendPlayerData(gameId, tempGameInfo.LocalPlayerWordukens))
+                if (!SendPlayerData(gameId, gameInfo.LocalPlayerWordukens))
                 {
                     PhotonClient.DebugReturn(DebugLevel.ERROR, "Error sending JoinGame event!");
                 }
             }
             else
             {
-                Debug.LogWarningFormat("Receiving Init event for a game already initialized? {0}", tempGameInfo.ToString());
+                Debug.LogWarningFormat("Receiving Init event for a game already initialized? {0}", gameInfo.ToString());
             }
         }
         else
@@ -747,30 +747,30 @@ public class PhotonManager : Singleton<PhotonManager>
 
             TileInfo[] gridState = (roundParams["gs"] as string[]).ToTileInfoArray();
 
-            GameInfo tempGameInfo = new GameInfo(2);
-            tempGameInfo.Language = (Languages)(byte)parameters["l"];
-            tempGameInfo.Id = CurrentlyJoinedRoom.Name;
-            tempGameInfo.OpponentId = parameters["id"] as string;
-            tempGameInfo.GameType = (GameTypes)(byte)parameters["gt"];
-            tempGameInfo.Language = (Languages)(byte)parameters["l"];
-            tempGameInfo.State = GameStates.Playing;
-            tempGameInfo.LocalPlayerWordukens = wordukensManager.GetInGameWordukens(2);
+            GameInfo gameInfo = new GameInfo(2);
+            gameInfo.Language = (Languages)(byte)parameters["l"];
+            gameInfo.Id = CurrentlyJoinedRoom.Name;
+            gameInfo.OpponentId = parameters["id"] as string;
+            gameInfo.GameType = (GameTypes)(byte)parameters["gt"];
+            gameInfo.Language = (Languages)(byte)parameters["l"];
+            gameInfo.State = GameStates.Playing;
+            gameInfo.LocalPlayerWordukens = wordukensManager.GetInGameWordukens(2);
             if (parameters.ContainsKey("w"))
-                tempGameInfo.OpponentWordukens = (parameters["w"] as int[]).ToWordukensArray(1);
+                gameInfo.OpponentWordukens = (parameters["w"] as int[]).ToWordukensArray(1);
             else
-                tempGameInfo.OpponentWordukens = (new int[0]).ToWordukensArray(1);
-            tempGameInfo.CreationTime = timestamp;
-            tempGameInfo.AddNewRound(0, timestamp, gridState);
+                gameInfo.OpponentWordukens = (new int[0]).ToWordukensArray(1);
+            gameInfo.CreationTime = timestamp;
+            gameInfo.AddNewRound(0, timestamp, gridState);
 
             uiManager.DismissOverlayLoader();
-            gameManager.StartGame(tempGameInfo);
+            gameManager.StartGame(gameInfo);
             if (!AckEventReception((byte)CustomEventCodes.InitGame))
             {
-                Debug.LogWarningFormat("Error removing InitGame event from events cache of Photon room {0}", tempGameInfo.Id);
+                Debug.LogWarningFormat("Error removing InitGame event from events cache of Photon room {0}", gameInfo.Id);
             }
 
-            tempGameInfo.AddPendingEvent(CustomEventCodes.JoinGame, 0);
-            if (!SendPlayerData(gameId, tempGameInfo.LocalPlayerWordukens))
+            gameInfo.AddPendingEvent(CustomEventCodes.JoinGame, 0);
+            if (!SendPlayerData(gameId, gameInfo.LocalPlayerWordukens))
             {
                 PhotonClient.DebugReturn(DebugLevel.ERROR, "Error sending JoinGame event!");
             }
@@ -1114,19 +1114,19 @@ public class PhotonManager : Singleton<PhotonManager>
                 break;
             case WebErrors.EVENT_FAILURE:
                 string gameId = CurrentlyJoinedRoom.Name;
-                string[] numbers = message.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                if(numbers.Length >= 2)
+                string[] parts = message.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                if(parts.Length >= 2)
                 {
-                    int[] intArr = new int[numbers.Length];
-                    if (numbers.Length == 2 && Int32.TryParse(numbers[0], out intArr[0]))
+                    int[] parsed = new int[parts.Length];
+                    if (parts.Length == 2 && Int32.TryParse(parts[0], out parsed[0]))
                     { 
-                        gameManager.RevertEvent(gameId, (CustomEventCodes)intArr[0]);
-                        uiManager.DisplayErrorMessage(numbers[1]);
+                        gameManager.RevertEvent(gameId, (CustomEventCodes)parsed[0]);
+                        uiManager.DisplayErrorMessage(parts[1]);
                     }
-                    else if (numbers.Length == 3 && Int32.TryParse(numbers[0], out intArr[0]) && Int32.TryParse(numbers[1], out intArr[1]))
+                    else if (parts.Length == 3 && Int32.TryParse(parts[0], out parsed[0]) && Int32.TryParse(parts[1], out parsed[1]))
                     {
-                        gameManager.RevertEvent(gameId, (CustomEventCodes)intArr[0], intArr[1]);
-                        uiManager.DisplayErrorMessage(numbers[2]);
+                        gameManager.RevertEvent(gameId, (CustomEventCodes)parsed[0], parsed[1]);
+                        uiManager.DisplayErrorMessage(parts[2]);
                     }
                 }
                 else
