@@ -1,6 +1,5 @@
 using System;
 using ExitGames.Client.Photon;
-using System.Collections.Generic;
 using ExitGames.Client.Photon.LoadBalancing;
 
 /// <summary>
